@@ -87,7 +87,7 @@ namespace Selnevel.AdminTool.Panorama
             // 右方向
             int ixu = (int)Math.Floor(sxu);
             sxu -= Math.Floor(sxu);
-            if (this.srcWidth <= ixu) ixu = this.srcWidth - 1;
+            if (this.srcWidth <= ixu) ixu = this.srcWidth;
             if (ixu == this.srcWidth - 1) sxu = 0;
 
             int iyd = (int)Math.Ceiling(syd);
@@ -97,7 +97,7 @@ namespace Selnevel.AdminTool.Panorama
 
             int iyu = (int)Math.Floor(syu);
             syu -= Math.Floor(syu);
-            if (this.srcHeight <= iyu) iyu = this.srcHeight - 1;
+            if (this.srcHeight <= iyu) iyu = this.srcHeight;
             if (iyu == this.srcHeight - 1) syu = 0;
 
 

@@ -111,9 +111,9 @@ namespace Selnevel.AdminTool.Panorama
             double hosei_y4 = 4 - (8 - (5 - dst) * dst) * dst;
 
             long x0 = ((int)x) * depth + ((int)y) * step - depth;
-            long x1 = x0 + step;
-            long x2 = x0 - step;
-            long x3 = x2 - step;
+            long x1 = x0 - step;
+            long x2 = x0 + step;
+            long x3 = x2 + step;
 
             for (int i = 0; i < 3; i++)
             {

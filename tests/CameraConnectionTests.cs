@@ -1,0 +1,255 @@
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Selnevel.Common.NetWork;
+using Selnevel.Common.NetWork.AdminSet;
+using Selnevel.Common.NetWork.WVHttp;
+using Selnevel.Stubs.CameraStandIn;
+using Xunit;
+
+namespace Selnevel.Tests
+{
+    /// <summary>
+    /// Common's AdminSetManager and WVHttpManager against the camera stand-in.
+    /// </summary>
+    public class CameraConnectionTests : IDisposable
+    {
+        private readonly CameraServer server;
+        private readonly int port;
+
+        public CameraConnectionTests()
+        {
+            // Completions come on the managers' worker threads, as they do where no UI thread is.
+            SynchronizationContext.SetSynchronizationContext(null);
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            this.port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            this.server = new CameraServer(this.port, "admin", "secret");
+            this.server.Start();
+        }
+
+        public void Dispose()
+        {
+            this.server.Stop();
+        }
+
+        internal ConnectionData Connection(string password = "secret")
+        {
+            return new ConnectionData(new[] { "Tool.exe", "127.0.0.1:" + this.port, "admin", password });
+        }
+
+        internal static T Next<T>(BlockingCollection<T> results)
+        {
+            T result;
+            Assert.True(results.TryTake(out result, 20000), "no answer from the camera");
+            return result;
+        }
+
+        [Fact]
+        public void AdminItemsAreSetSavedAndReadBack()
+        {
+            AdminSetManager admin = new AdminSetManager(this.Connection());
+            BlockingCollection<object[]> results = new BlockingCollection<object[]>();
+            admin.OpenCompleted += code => results.Add(new object[] { code });
+            admin.GetCompleted += (code, items, values) => results.Add(new object[] { code, items, values });
+            admin.SetCompleted += (code, items, values) => results.Add(new object[] { code, items, values });
+            admin.SaveCompleted += code => results.Add(new object[] { code });
+            admin.CloseCompleted += code => results.Add(new object[] { code });
+
+            admin.Open();
+            Assert.Equal(AdminSetManager.Code.SUCCESS, Next(results)[0]);
+            admin.Get(new[] { "ra04", "ec11", "ec10" });
+            object[] get = Next(results);
+            Assert.Equal(new[] { "ra04", "ec11", "ec10" }, get[1]);
+            Assert.Equal(new[] { "8", "", "0" }, get[2]);
+            admin.Set(new[] { "ec10", "ec11" }, new[] { "1", "1:23:10,2:7:0" });
+            Assert.Equal(AdminSetManager.Code.Normal, Next(results)[0]);
+            admin.Save();
+            Assert.Equal(AdminSetManager.Code.Normal, Next(results)[0]);
+            admin.Close();
+            Assert.Equal(AdminSetManager.Code.Normal, Next(results)[0]);
+
+            admin.Open();
+            Next(results);
+            admin.Get(new[] { "ec10", "ec11" });
+            Assert.Equal(new[] { "1", "1:23:10,2:7:0" }, Next(results)[2]);
+            // An unknown item is not found; a session closed without Save drops its changes.
+            admin.Get(new[] { "zz99" });
+            Assert.Equal(AdminSetManager.Code.HTTP_ERROR_NOT_FOUND, Next(results)[0]);
+            admin.Set(new[] { "ec10" }, new[] { "2" });
+            Next(results);
+            admin.Close(true);
+            admin.Open();
+            Next(results);
+            admin.Get(new[] { "ec10" });
+            Assert.Equal(new[] { "1" }, Next(results)[2]);
+        }
+
+        [Fact]
+        public void SecondAdminSessionIsRefusedUntilTheFirstIsClosedByForce()
+        {
+            AdminSetManager first = new AdminSetManager(this.Connection());
+            AdminSetManager second = new AdminSetManager(this.Connection());
+            BlockingCollection<AdminSetManager.Code> results = new BlockingCollection<AdminSetManager.Code>();
+            first.OpenCompleted += results.Add;
+            second.OpenCompleted += results.Add;
+            second.CloseCompleted += results.Add;
+            BlockingCollection<object[]> firstGet = new BlockingCollection<object[]>();
+            first.GetCompleted += (code, items, values) => firstGet.Add(new object[] { code, values });
+
+            first.Open();
+            Assert.Equal(AdminSetManager.Code.Normal, Next(results));
+            second.Open();
+            Assert.Equal(AdminSetManager.Code.Conflict, Next(results));
+            second.Close();
+            Assert.Equal(AdminSetManager.Code.Normal, Next(results));
+            second.Open();
+            Assert.Equal(AdminSetManager.Code.Normal, Next(results));
+            first.Get(new[] { "ra03" });
+            object[] refused = Next(firstGet);
+            Assert.Equal(AdminSetManager.Code.HTTP_ERROR_CONFLICT, refused[0]);
+            Assert.Null(refused[1]);
+        }
+
+        [Fact]
+        public void WrongCredentialsAreUnauthorized()
+        {
+            AdminSetManager admin = new AdminSetManager(this.Connection("wrong"));
+            BlockingCollection<AdminSetManager.Code> codes = new BlockingCollection<AdminSetManager.Code>();
+            admin.OpenCompleted += codes.Add;
+            admin.Open();
+            Assert.Equal(AdminSetManager.Code.CONTROL_WRITE_AUTHORITY_LV, Next(codes));
+
+            WVHttpManager http = new WVHttpManager(this.Connection("wrong"));
+            BlockingCollection<Exception> failures = new BlockingCollection<Exception>();
+            http.OpenCameraServerExcept += failures.Add;
+            http.OpenCameraServer();
+            HttpWebResponse response = (HttpWebResponse)((WebException)Next(failures)).Response;
+            Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+        }
+
+        [Fact]
+        public void AdminOpenWithoutCameraIsAConnectionError()
+        {
+            this.server.Stop();
+            AdminSetManager admin = new AdminSetManager(this.Connection());
+            BlockingCollection<AdminSetManager.Code> codes = new BlockingCollection<AdminSetManager.Code>();
+            admin.OpenException += codes.Add;
+            admin.Open();
+            Assert.Equal(AdminSetManager.Code.CONNECTION_ERROR, Next(codes));
+        }
+
+        internal WVHttpManager OpenCameraServer(BlockingCollection<object> results)
+        {
+            WVHttpManager http = new WVHttpManager(this.Connection());
+            http.OpenCameraServerCompleted += () => results.Add("open");
+            http.OpenCameraServer();
+            Assert.Equal("open", Next(results));
+            return http;
+        }
+
+        private static int Pan(CameraInformation info)
+        {
+            CameraInformation.CameraOperator[] operators;
+            return (int)info.GetLastCameraInformationArray(new[] { "c.1.pan" }, new[] { typeof(int) }, out operators)[0];
+        }
+
+        [Fact]
+        public void ControlRightMoveAndYield()
+        {
+            BlockingCollection<object> results = new BlockingCollection<object>();
+            BlockingCollection<CameraInformation> infos = new BlockingCollection<CameraInformation>();
+            WVHttpManager http = this.OpenCameraServer(results);
+            WVHttpManager other = this.OpenCameraServer(results);
+            http.ClaimControlRightCompleted += results.Add;
+            other.ClaimControlRightCompleted += results.Add;
+            http.ControlCameraCompleted += results.Add;
+            http.YieldControlRightCompleted += () => results.Add("yielded");
+            http.CameraInformationCompleted += infos.Add;
+
+            http.StartGetCameraInformation(null, CameraInformation.CameraInformationType.VIDEO_PANO, 30);
+            CameraInformation first = Next(infos);
+            CameraInformation.CameraOperator[] operators;
+            object[] values = first.GetLastCameraInformationArray(
+                new[] { "c.1.pan.limit.max", "c.1.zoom.limit.max", "c.1.exp", "c.1.none" }, new[] { typeof(int), typeof(double), typeof(string), typeof(string) }, out operators);
+            Assert.Equal(new object[] { 17000, 6000d, "auto", null }, values);
+
+            Assert.True(http.ClaimCameraControlRight());
+            Assert.Equal("enabled", Next(results));
+            Assert.True(other.ClaimCameraControlRight());
+            Assert.Equal("disabled", Next(results));
+
+            ControlCameraParameter move = new ControlCameraParameter { Pan = "20000", Exposure = ControlCameraParameter.ExposureMode.keep };
+            http.ControlCamera(move);
+            Assert.Same(move, Next(results));
+            CameraInformation moved = Next(infos);
+            Assert.Equal(17000, Pan(moved));
+            Assert.Equal("manual", moved.GetLastCameraInformationArray(new[] { "c.1.exp" }, new[] { typeof(string) }, out operators)[0]);
+            // Without the control right a move is refused in the "Livescope-Status" form.
+            Assert.False(other.ControlCamera(true, new ControlCameraParameter { Pan = "0" }));
+
+            http.YieldCameraControlRight();
+            Assert.Equal("yielded", Next(results));
+            Assert.True(other.ControlCamera(true, new ControlCameraParameter { Pan = "-500" }) == false);
+            other.ClaimCameraControlRight();
+            Assert.Equal("enabled", Next(results));
+            Assert.True(other.ControlCamera(true, new ControlCameraParameter { Pan = "-500" }));
+            Assert.Equal(-500, Pan(Next(infos)));
+            http.StopGetCameraInformationStream();
+        }
+
+        [Fact]
+        public void ControlWithoutRightFailsAsLivescopeStatus()
+        {
+            BlockingCollection<object> results = new BlockingCollection<object>();
+            WVHttpManager http = this.OpenCameraServer(results);
+            http.ControlCameraExcept += results.Add;
+            http.ControlCamera(new ControlCameraParameter { Zoom = "1000" });
+            WebException failure = (WebException)Next(results);
+            Assert.Equal("Livescope-Status:408", failure.Message);
+            Assert.Equal(HttpStatusCode.OK, ((HttpWebResponse)failure.Response).StatusCode);
+        }
+
+        [Fact]
+        public void VideoFrameIsFetchedAndMissingPanoramaIsNotFound()
+        {
+            BlockingCollection<object> results = new BlockingCollection<object>();
+            WVHttpManager http = this.OpenCameraServer(results);
+            http.VideoImageCompleted += (serial, data, size) =>
+            {
+                byte[] jpeg = new byte[size];
+                System.Runtime.InteropServices.Marshal.Copy(data, jpeg, 0, size);
+                results.Add(new object[] { serial, jpeg });
+            };
+            http.GetPanoramaImageExcept += results.Add;
+
+            Assert.True(http.GetVideoImage(new VideoImageParameter()));
+            object[] frame = (object[])Next(results);
+            Assert.Equal(1, frame[0]);
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, new[] { ((byte[])frame[1])[0], ((byte[])frame[1])[1] });
+            Assert.False(new WVHttpManager(this.Connection()).GetVideoImage(new VideoImageParameter()));
+
+            http.GetPanoramaImage(new PanoramaImageParameter());
+            Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)((WebException)Next(results)).Response).StatusCode);
+        }
+
+        [Fact]
+        public void ConnectionDataComesFromTheCommandLine()
+        {
+            ConnectionData data = new ConnectionData(new[] { "Preset.exe", "camera.local:8080", "admin", "pw", "/ssl", "/type:VBHttp" });
+            Assert.Equal("camera.local:8080", data.HostName);
+            Assert.Equal(new[] { "admin", "pw" }, new[] { data.UserName, data.Password });
+            Assert.Equal(ConnectionData.ConnectionType.SSL, data.ConnectType);
+            Assert.Equal(ConnectionData.CameraType.VBHttp, data.CamType);
+
+            ConnectionData none = new ConnectionData(new[] { "Preset.exe" });
+            Assert.Equal(string.Empty, none.HostName);
+            Assert.Equal(ConnectionData.CameraType.VBS, none.CamType);
+            Assert.Equal(ConnectionData.ConnectionType.HTTP, none.ConnectType);
+            Assert.Equal(ConnectionData.ConnectionType.NonSSL, none.ConnectType);
+        }
+    }
+}

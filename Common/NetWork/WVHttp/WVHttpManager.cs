@@ -102,6 +102,9 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// <summary>受信した映像の通し番号</summary>
         private int serialNumber;
 
+        /// <summary>最後に受信したカメラ情報</summary>
+        private CameraInformation lastCameraInformation = new CameraInformation(new Dictionary<string, string>());
+
         /// <summary>カメラ情報の取得中の要求(中断用)</summary>
         private HttpWebRequest cameraInformationRequest;
 
@@ -199,6 +202,7 @@ namespace Selnevel.Common.NetWork.WVHttp
                             }
                         }
                         CameraInformation cameraInfo = new CameraInformation(new Dictionary<string, string>(values));
+                        this.lastCameraInformation = cameraInfo;
                         if (this.isGettingCameraInformation)
                         {
                             this.request.Raise(() => this.CameraInformationCompleted?.Invoke(cameraInfo));
@@ -214,6 +218,14 @@ namespace Selnevel.Common.NetWork.WVHttp
                     }
                 }
             }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// 最後に受信したカメラ情報の値(CameraInformation.GetLastCameraInformationArray と同じ)
+        /// </summary>
+        public object[] GetLastCameraInformationArray(string[] names, Type[] types, out CameraInformation.CameraOperator[] operators)
+        {
+            return this.lastCameraInformation.GetLastCameraInformationArray(names, types, out operators);
         }
 
         /// <summary>

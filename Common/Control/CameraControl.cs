@@ -67,6 +67,7 @@ namespace Selnevel.Common.Control
             {
                 this.imageSize.Items.Add(size.Width + "x" + size.Height);
             }
+            this.imageSize.SelectedIndex = 1;
             this.imageSize.SelectionChanged += (sender, e) => this.ResizeScreen();
             panel.Children.Add(this.imageSize);
             panel.Children.Add(this.session);
@@ -85,20 +86,12 @@ namespace Selnevel.Common.Control
         #region 操作
 
         /// <summary>
-        /// 操作を有効にし、保存した表示サイズ(なければ 640x480)で映像を要求する
+        /// 設定の読み込みを終えたときの操作の可否を設定する
         /// </summary>
         /// <param name="isEnabled">操作を有効にするか</param>
         public void SetAdminControlFirstStatus(bool isEnabled)
         {
             this.IsEnabled = isEnabled;
-            if (this.imageSize.SelectedIndex < 0)
-            {
-                this.imageSize.SelectedIndex = 1;
-            }
-            else
-            {
-                this.ResizeScreen();
-            }
         }
 
         /// <summary>
@@ -135,7 +128,7 @@ namespace Selnevel.Common.Control
 
         private void ResizeScreen()
         {
-            Size size = DISPLAY_SIZES[Math.Max(0, this.imageSize.SelectedIndex)];
+            Size size = DISPLAY_SIZES[this.imageSize.SelectedIndex];
             this.ScreenResize?.Invoke((int)size.Width, (int)size.Height);
             this.ChangeSession?.Invoke(new ControlSessionParameter { VidType = new VideoType { Width = (int)size.Width, Height = (int)size.Height } });
         }

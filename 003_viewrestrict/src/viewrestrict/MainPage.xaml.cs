@@ -268,13 +268,8 @@ namespace Selnevel.AdminTool.ViewRestrict {
                                     adminSetMan.Get(string.Format(VISIBLE_AREA_PARAM, i + 1).Split(','));
                                 }
                                 else {
-                                    if (this.isFirstLoading) {
-                                        WVHttpManager WVHttpMan = ((App)App.Current).WVHttpMan;
-                                        WVHttpMan.GetPanoramaImage(new PanoramaImageParameter());
-                                    }
-                                    else {
-                                        this.Dispatcher.Invoke(new CommunicationCompleted(this.ReloadCompleted));
-                                    }
+                                    WVHttpManager WVHttpMan = ((App)App.Current).WVHttpMan;
+                                    WVHttpMan.GetPanoramaImage(new PanoramaImageParameter());
                                 }
                                 break;
                             }
@@ -322,11 +317,15 @@ namespace Selnevel.AdminTool.ViewRestrict {
         /// </summary>
         /// <param name="panoramaImageData">パノラマ画像イメージデータ</param>
         private void GetPanoramaImageCompleted(byte[] panoramaImageData) {
-            if (!this.isFirstLoading) {
+            if (!(this.isFirstLoading || this.isReloading)) {
                 return;
             }
 
             WVHttpManager WVHttpMan = ((App)App.Current).WVHttpMan;
+            if (this.isReloading) {
+                this.Dispatcher.Invoke(new CommunicationCompleted(this.ReloadCompleted));
+                WVHttpMan.StopGetCameraInformationStream();
+            }
             WVHttpMan.StartGetCameraInformation(null, CameraInformation.CameraInformationType.SplitArea, 30);
         }
 
@@ -1045,7 +1044,7 @@ namespace Selnevel.AdminTool.ViewRestrict {
 
             string message = string.Empty;
             if (this.CheckEdgeCtrlsValue(out message) != EdgeCheckResult.Normality) {
-                ViewRestrictMessageBox.ShowMessage(((App)App.Current).MsgBoxEx, ViewRestrictMessageBox.MessageCode.Warning_Preview, message);
+                ViewRestrictMessageBox.ShowMessage(((App)App.Current).MsgBoxEx, ViewRestrictMessageBox.MessageCode.Warning_ApplySettingsWithInvalidSettings, message);
                 this.SaveCompleted();
                 return;
             }
@@ -1348,7 +1347,7 @@ namespace Selnevel.AdminTool.ViewRestrict {
             }
         }
 
-        private void LoginWindowClosed(bool isOK, EventArgs e) {
+        private void LoginWindowClosed(bool isOK) {
             if (isOK) {
                 if (this.Control_UserControl_LoginControl.IsProxyAuthVersion) {
                     int portNumber = 0;

@@ -108,11 +108,11 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// <summary>カメラ情報の取得中の要求(中断用)</summary>
         private HttpWebRequest cameraInformationRequest;
 
-        /// <summary>カメラ情報の取得を続けるか</summary>
-        private volatile bool isGettingCameraInformation;
+        /// <summary>カメラ情報の取得の世代(開始・停止のたびに進め、古い取得を終わらせる)</summary>
+        private volatile int cameraInformationGeneration;
 
-        /// <summary>映像ストリームの受信を続けるか</summary>
-        private volatile bool isReceivingVideoStream;
+        /// <summary>映像ストリームの受信の世代</summary>
+        private volatile int videoStreamGeneration;
 
         #endregion
 
@@ -178,12 +178,12 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// <param name="interval">変化がないときにカメラが応答を待つ秒数(0 以下ならカメラの既定)</param>
         public void StartGetCameraInformation(string[] items, CameraInformation.CameraInformationType type, int interval)
         {
-            this.isGettingCameraInformation = true;
+            int generation = ++this.cameraInformationGeneration;
             new Thread(() =>
             {
                 Dictionary<string, string> values = new Dictionary<string, string>();
                 string version = "0";
-                while (this.isGettingCameraInformation)
+                while (generation == this.cameraInformationGeneration)
                 {
                     try
                     {
@@ -203,16 +203,16 @@ namespace Selnevel.Common.NetWork.WVHttp
                         }
                         CameraInformation cameraInfo = new CameraInformation(new Dictionary<string, string>(values));
                         this.lastCameraInformation = cameraInfo;
-                        if (this.isGettingCameraInformation)
+                        if (generation == this.cameraInformationGeneration)
                         {
                             this.request.Raise(() => this.CameraInformationCompleted?.Invoke(cameraInfo));
                         }
                     }
                     catch (Exception exception)
                     {
-                        if (this.isGettingCameraInformation)
+                        if (generation == this.cameraInformationGeneration)
                         {
-                            this.isGettingCameraInformation = false;
+                            this.cameraInformationGeneration++;
                             this.request.Raise(() => this.NetworkExcept?.Invoke(exception));
                         }
                     }
@@ -233,7 +233,7 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// </summary>
         public void StopGetCameraInformationStream()
         {
-            this.isGettingCameraInformation = false;
+            this.cameraInformationGeneration++;
             HttpWebRequest pending = this.cameraInformationRequest;
             if (pending != null)
             {
@@ -327,10 +327,10 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// <param name="videoStreamParam">受信の指定</param>
         public void StartReceiveVideoStream(VideoStreamParameter videoStreamParam)
         {
-            this.isReceivingVideoStream = true;
+            int generation = ++this.videoStreamGeneration;
             new Thread(() =>
             {
-                while (this.isReceivingVideoStream)
+                while (generation == this.videoStreamGeneration)
                 {
                     try
                     {
@@ -339,9 +339,9 @@ namespace Selnevel.Common.NetWork.WVHttp
                     }
                     catch (Exception exception)
                     {
-                        if (this.isReceivingVideoStream)
+                        if (generation == this.videoStreamGeneration)
                         {
-                            this.isReceivingVideoStream = false;
+                            this.videoStreamGeneration++;
                             this.request.Raise(() => this.NetworkExcept?.Invoke(exception));
                         }
                     }
@@ -354,7 +354,7 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// </summary>
         public void StopReceiveVideoStream()
         {
-            this.isReceivingVideoStream = false;
+            this.videoStreamGeneration++;
         }
 
         /// <summary>

@@ -29,6 +29,8 @@ namespace Selnevel.AdminTool.ViewRestrict
 
         private bool isShowMessage = false;
         private bool isSSLChecked = false;
+        /// <summary>受け入れた証明書のハッシュ</summary>
+        private string acceptedCertificateHash = null;
         private ManagementEventWatcher powerModeChangedEventWatcher = null;
         // 20140415-1 Added for exclusive start control --------------------start-------
         private ExclusiveStartControl exclusiveStartControl = new ExclusiveStartControl();
@@ -263,6 +265,10 @@ namespace Selnevel.AdminTool.ViewRestrict
                             page.WindowTitle = wTitle;
                             ((NavigationWindow)MainWindow).NavigationService.Navigate(page);
                         }
+                        else
+                        {
+                            this.ShowMessageAndDisabled(ViewRestrictMessageBox.MessageCode.Error_Other, "MainWindow is null.");
+                        }
                         break;
                 }
             }
@@ -391,7 +397,7 @@ namespace Selnevel.AdminTool.ViewRestrict
         {
             if (this.Dispatcher.Thread.IsAlive && Thread.CurrentThread != this.Dispatcher.Thread && Thread.CurrentThread.IsBackground)
             {
-                this.Dispatcher.Invoke(new ShowMessageAndDisabledDelegate(this.ShowMessageAndDisabled), msgCode);
+                this.Dispatcher.Invoke(new Action(() => this.ShowMessageAndDisabled(msgCode, errorInfo)));
             }
             else
             {
@@ -458,12 +464,15 @@ namespace Selnevel.AdminTool.ViewRestrict
 
         private bool OnRemoteCertificateValidationCallback(Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            if (sslPolicyErrors == SslPolicyErrors.None || this.isSSLChecked)
+            string certificateHash = (certificate != null) ? certificate.GetCertHashString() : null;
+            if (sslPolicyErrors == SslPolicyErrors.None || (this.isSSLChecked && string.Equals(this.acceptedCertificateHash ?? certificateHash, certificateHash, StringComparison.OrdinalIgnoreCase)))
             {
+                this.acceptedCertificateHash = this.acceptedCertificateHash ?? (sslPolicyErrors == SslPolicyErrors.None ? null : certificateHash);
                 return true;
             }
 
             this.isSSLChecked = (MessageBoxResult.Yes == ViewRestrictMessageBox.ShowMessage(((App)Application.Current).MsgBoxEx, ViewRestrictMessageBox.MessageCode.Error_ConnectionDestinationNotSafe));
+            this.acceptedCertificateHash = this.isSSLChecked ? certificateHash : null;
             return this.isSSLChecked;
         }
 

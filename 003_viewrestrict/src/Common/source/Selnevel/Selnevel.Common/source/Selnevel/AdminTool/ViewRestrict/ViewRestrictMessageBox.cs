@@ -28,6 +28,7 @@ namespace Selnevel.AdminTool.ViewRestrict
             Warning_CouldNotConnect,
             Warning_ImageFlip,
             Warning_PasswordChanged,
+            Warning_ApplySettingsWithInvalidSettings,
         }
 
         enum StatusMessageCode 
@@ -46,6 +47,11 @@ namespace Selnevel.AdminTool.ViewRestrict
         }
 
         const int MAX_STATUS_MESSAGE_NUMBER = 20;
+
+        public static MessageBoxResult ShowMessage(MessageBoxEx msgBoxEx, MessageCode msgCode)
+        {
+            return ShowMessage(msgBoxEx, msgCode, string.Empty);
+        }
 
 
         /// <summary>
@@ -110,6 +116,7 @@ namespace Selnevel.AdminTool.ViewRestrict
                     switch (msgCode)
                     {
                     case MessageCode.Warning_Preview:
+                    case MessageCode.Warning_ApplySettingsWithInvalidSettings:
                         msgBoxEx.ShowModeless(message, button, image);
                         break;
                     case MessageCode.Warning_CloseWithoutSaving:

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 
-using Selnevel.Common.Settings;
 using Selnevel.Common.Control;
 
 namespace Selnevel.AdminTool.ViewRestrict

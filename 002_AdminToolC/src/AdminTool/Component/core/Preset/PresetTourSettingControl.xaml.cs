@@ -432,7 +432,7 @@ namespace Selnevel.AdminTool.Preset
                         var tiltSpeedIndexer = this.presetTourInfo.PresetTourSchedule[i].PanTiltSpeed;
                         var zoomSpeedIndexer = this.presetTourInfo.PresetTourSchedule[i].ZoomSpeed;
 
-                        if (this.Control_ComboBox_Preset.Items.Count > presetIndexer
+                        if (presetIndexer >= 0 && this.Control_ComboBox_Preset.Items.Count > presetIndexer
                             && this.Control_ComboBox_Preset.Items[presetIndexer] != null
                             && ((ComboBoxItem)this.Control_ComboBox_Preset.Items[presetIndexer]).Content.ToString().Length > 0
                             && this.Control_ComboBox_PanTiltSpeed.Items.Count > tiltSpeedIndexer
@@ -456,7 +456,7 @@ namespace Selnevel.AdminTool.Preset
                         }
                     }
                 }
-                if (this.isExistItemCalc && this.Control_ListView_PresetTour.Items.Count <= this.listViewItemCount)
+                if (this.isExistItemCalc && this.Control_ListView_PresetTour.Items.Count > 0 && this.Control_ListView_PresetTour.Items.Count <= this.listViewItemCount)
                 {
                     this.Control_ListView_PresetTour.ScrollIntoView(this.Control_ListView_PresetTour.Items.GetItemAt(0));
                 }

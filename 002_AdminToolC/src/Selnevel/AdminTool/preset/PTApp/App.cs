@@ -353,7 +353,7 @@ namespace Selnevel.AdminTool.Preset
             //    バックグラウンドスレッドを終了させるためにメインスレッドで呼び出してもらう
             if (this.Dispatcher.Thread.IsAlive && !Object.ReferenceEquals(Thread.CurrentThread, this.Dispatcher.Thread) && Thread.CurrentThread.IsBackground)
             {
-                this.Dispatcher.Invoke(new ShowMessageAndShutdownDelegate(this.ShowMessageAndShutdown), msgCode);
+                this.Dispatcher.Invoke(new Action(() => this.ShowMessageAndShutdown(msgCode, errorInfo)));
                 return;
             }
 

@@ -52,7 +52,8 @@ namespace Selnevel.AdminTool.Panorama
         {
             Unlock,
             Center,
-            Current
+            Current,
+            Invalidity
         }
 
         private enum WVPanoramaActivity

@@ -463,7 +463,7 @@ namespace Selnevel.AdminTool.Panorama
                 this.Dispatcher.Thread != Thread.CurrentThread &&
                 Thread.CurrentThread.IsBackground)
             {
-                this.Dispatcher.Invoke(new ShowMessageAndShutdownDelegate(this.ShowMessageAndShutdown), msgCode);
+                this.Dispatcher.Invoke(new Action(() => this.ShowMessageAndShutdown(msgCode, errorInfo)));
                 return;
             }
 

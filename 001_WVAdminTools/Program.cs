@@ -1,0 +1,22 @@
+using System;
+using System.Windows.Navigation;
+
+namespace Selnevel.AdminTool.Panorama
+{
+    /// <summary>
+    /// デスクトップでの起動: ブラウザの代わりに NavigationWindow をメインウィンドウにしてアプリケーションを実行する
+    /// 接続先のカメラはコマンドライン引数で指定する(ConnectionData)。
+    /// </summary>
+    public static class Program
+    {
+        [STAThread]
+        public static void Main()
+        {
+            App app = new App();
+            app.InitializeComponent();
+            app.MainWindow = new NavigationWindow();
+            app.MainWindow.Show();
+            app.Run();
+        }
+    }
+}

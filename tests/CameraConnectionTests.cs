@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using Selnevel.Common.NetWork;
 using Selnevel.Common.NetWork.AdminSet;
 using Selnevel.Common.NetWork.WVHttp;
-using Selnevel.Stubs.CameraStandIn;
 using Xunit;
 
 namespace Selnevel.Tests
@@ -14,53 +11,13 @@ namespace Selnevel.Tests
     /// <summary>
     /// Common's AdminSetManager and WVHttpManager against the camera stand-in.
     /// </summary>
-    public class CameraConnectionTests : IDisposable
+    public class CameraConnectionTests : StandInTest
     {
-        private readonly CameraServer server;
-        private readonly int port;
-
-        public CameraConnectionTests()
-        {
-            // Completions come on the managers' worker threads, as they do where no UI thread is.
-            SynchronizationContext.SetSynchronizationContext(null);
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            this.port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            this.server = new CameraServer(this.port, "admin", "secret");
-            this.server.Start();
-        }
-
-        public void Dispose()
-        {
-            this.server.Stop();
-        }
-
-        internal ConnectionData Connection(string password = "secret")
-        {
-            return new ConnectionData(new[] { "Tool.exe", "127.0.0.1:" + this.port, "admin", password });
-        }
-
-        internal static T Next<T>(BlockingCollection<T> results)
-        {
-            T result;
-            Assert.True(results.TryTake(out result, 20000), "no answer from the camera");
-            return result;
-        }
-
         [Fact]
         public void AdminItemsAreSetSavedAndReadBack()
         {
-            AdminSetManager admin = new AdminSetManager(this.Connection());
             BlockingCollection<object[]> results = new BlockingCollection<object[]>();
-            admin.OpenCompleted += code => results.Add(new object[] { code });
-            admin.GetCompleted += (code, items, values) => results.Add(new object[] { code, items, values });
-            admin.SetCompleted += (code, items, values) => results.Add(new object[] { code, items, values });
-            admin.SaveCompleted += code => results.Add(new object[] { code });
-            admin.CloseCompleted += code => results.Add(new object[] { code });
-
-            admin.Open();
-            Assert.Equal(AdminSetManager.Code.SUCCESS, Next(results)[0]);
+            AdminSetManager admin = this.OpenAdmin(results);
             admin.Get(new[] { "ra04", "ec11", "ec10" });
             object[] get = Next(results);
             Assert.Equal(new[] { "ra04", "ec11", "ec10" }, get[1]);
@@ -140,15 +97,6 @@ namespace Selnevel.Tests
             admin.OpenException += codes.Add;
             admin.Open();
             Assert.Equal(AdminSetManager.Code.CONNECTION_ERROR, Next(codes));
-        }
-
-        internal WVHttpManager OpenCameraServer(BlockingCollection<object> results)
-        {
-            WVHttpManager http = new WVHttpManager(this.Connection());
-            http.OpenCameraServerCompleted += () => results.Add("open");
-            http.OpenCameraServer();
-            Assert.Equal("open", Next(results));
-            return http;
         }
 
         private static int Pan(CameraInformation info)

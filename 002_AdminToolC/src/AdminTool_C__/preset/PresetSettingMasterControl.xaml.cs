@@ -87,6 +87,7 @@ namespace Selnevel.AdminTool.Preset
             tour.SetPanoramaPreviewFrameStatus = isView => { if (!this.IsPresetSetting) panorama.SetPreviewStatus(isView); };
             panorama.IsPresetMode = () => this.IsPresetSetting;
             panorama.ChangePreviewFrameCompleted += info => { if (this.IsPresetSetting) preset.SetPTZValue(info); };
+            this.Control_TabControl_Setting.SelectionChanged += this.Control_TabControl_Setting_SelectionChanged;
         }
 
         #region プロパティ
@@ -94,7 +95,7 @@ namespace Selnevel.AdminTool.Preset
         /// <summary>プリセットのタブを選択しているか</summary>
         private bool IsPresetSetting
         {
-            get { return this.Control_TabControl_Setting.SelectedItem == this.Control_TabItem_PresetSetting; }
+            get { return this.Control_TabControl_Setting.SelectedItem != this.Control_TabItem_PresetTourSetting; }
         }
 
         /// <summary>カメラ情報の値の取得(両方のタブに渡す)</summary>

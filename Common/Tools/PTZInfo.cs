@@ -138,7 +138,7 @@ namespace Selnevel.Common.Tools
         /// </summary>
         /// <param name="value">度単位の文字列</param>
         /// <returns>1/100度</returns>
-        protected static int ParseDegree(string value)
+        internal static int ParseDegree(string value)
         {
             if (string.IsNullOrEmpty(value))
             {

@@ -65,21 +65,13 @@ namespace Selnevel.Common.Tools
         {
             VisibleAreaInfo info = new VisibleAreaInfo();
             info.IsApply = values[0] == "1";
-            info.Top = ParseDegree(values[1]);
-            info.Bottom = ParseDegree(values[2]);
-            info.Left = ParseDegree(values[3]);
-            info.Right = ParseDegree(values[4]);
-            info.Tele = ParseDegree(values[5]);
-            info.Wide = ParseDegree(values[6]);
+            info.Top = PTZInfo.ParseDegree(values[1]);
+            info.Bottom = PTZInfo.ParseDegree(values[2]);
+            info.Left = PTZInfo.ParseDegree(values[3]);
+            info.Right = PTZInfo.ParseDegree(values[4]);
+            info.Tele = PTZInfo.ParseDegree(values[5]);
+            info.Wide = PTZInfo.ParseDegree(values[6]);
             return info;
-        }
-
-        /// <summary>
-        /// 度単位の文字列を1/100度に変換する(空は int.MinValue)
-        /// </summary>
-        private static int ParseDegree(string value)
-        {
-            return string.IsNullOrEmpty(value) ? int.MinValue : (int)System.Math.Round(DoubleForVBAdminTools.Parse(value) * 100);
         }
     }
 }

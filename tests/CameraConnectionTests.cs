@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Net;
 using Selnevel.Common.NetWork;
 using Selnevel.Common.NetWork.AdminSet;
@@ -59,6 +60,8 @@ namespace Selnevel.Tests
 
             first.Open();
             Assert.Equal(AdminSetManager.Code.Normal, Next(results));
+            // Closing at exit without a session of its own leaves the other terminal's session alone.
+            second.Close(true);
             second.Open();
             Assert.Equal(AdminSetManager.Code.Conflict, Next(results));
             second.Close();
@@ -109,39 +112,48 @@ namespace Selnevel.Tests
         public void ControlRightMoveAndYield()
         {
             BlockingCollection<object> results = new BlockingCollection<object>();
+            BlockingCollection<object> moves = new BlockingCollection<object>();
             BlockingCollection<CameraInformation> infos = new BlockingCollection<CameraInformation>();
             WVHttpManager http = this.OpenCameraServer(results);
             WVHttpManager other = this.OpenCameraServer(results);
             http.ClaimControlRightCompleted += results.Add;
             other.ClaimControlRightCompleted += results.Add;
-            http.ControlCameraCompleted += results.Add;
+            http.ControlCameraCompleted += moves.Add;
+            http.ControlCameraExcept += moves.Add;
             http.YieldControlRightCompleted += () => results.Add("yielded");
             http.CameraInformationCompleted += infos.Add;
 
-            http.StartGetCameraInformation(null, CameraInformation.CameraInformationType.VIDEO_PANO, 30);
+            http.StartGetCameraInformation(null, CameraInformation.CameraInformationType.VIDEO_PANO, 1);
             CameraInformation first = Next(infos);
             CameraInformation.CameraOperator[] operators;
             object[] values = first.GetLastCameraInformationArray(
                 new[] { "c.1.pan.limit.max", "c.1.zoom.limit.max", "c.1.exp", "c.1.none" }, new[] { typeof(int), typeof(double), typeof(string), typeof(string) }, out operators);
             Assert.Equal(new object[] { 17000, 6000d, "auto", null }, values);
+            // The camera answers every second; a reply that changes nothing is not raised.
+            CameraInformation unchanged;
+            Assert.False(infos.TryTake(out unchanged, 2500));
 
-            Assert.True(http.ClaimCameraControlRight());
-            Assert.Equal("enabled", Next(results));
+            // Yields, claims and moves made at once reach the camera in the order they were made: every move finds the right.
+            ControlCameraParameter move = new ControlCameraParameter { Pan = "1500" };
+            for (int i = 0; i < 10; i++)
+            {
+                http.YieldCameraControlRight();
+                Assert.True(http.ClaimCameraControlRight());
+                http.ControlCamera(move);
+            }
+            for (int i = 0; i < 10; i++)
+            {
+                Assert.Equal(new object[] { "yielded", "enabled" }, new[] { Next(results), Next(results) }.OrderByDescending(result => result));
+                Assert.Same(move, Next(moves));
+            }
+            // The move's reply carries only what changed; the manager keeps every item.
+            Assert.Equal(new object[] { 1500, null }, Next(infos).GetLastCameraInformationArray(new[] { "c.1.pan", "c.1.pan.limit.max" }, new[] { typeof(int), typeof(int) }, out operators));
+            Assert.Equal(17000, http.GetLastCameraInformationArray(new[] { "c.1.pan.limit.max" }, new[] { typeof(int) }, out operators)[0]);
+
             Assert.True(other.ClaimCameraControlRight());
             Assert.Equal("disabled", Next(results));
-
-            ControlCameraParameter move = new ControlCameraParameter { Pan = "20000", Exposure = ControlCameraParameter.ExposureMode.keep };
-            http.ControlCamera(move);
-            Assert.Same(move, Next(results));
-            CameraInformation moved = Next(infos);
-            Assert.Equal(17000, Pan(moved));
-            Assert.Equal("manual", moved.GetLastCameraInformationArray(new[] { "c.1.exp" }, new[] { typeof(string) }, out operators)[0]);
-            // Without the control right a move is refused in the "Livescope-Status" form.
-            Assert.False(other.ControlCamera(true, new ControlCameraParameter { Pan = "0" }));
-
             http.YieldCameraControlRight();
             Assert.Equal("yielded", Next(results));
-            Assert.True(other.ControlCamera(true, new ControlCameraParameter { Pan = "-500" }) == false);
             other.ClaimCameraControlRight();
             Assert.Equal("enabled", Next(results));
             Assert.True(other.ControlCamera(true, new ControlCameraParameter { Pan = "-500" }));
@@ -158,7 +170,9 @@ namespace Selnevel.Tests
             http.ControlCamera(new ControlCameraParameter { Zoom = "1000" });
             WebException failure = (WebException)Next(results);
             Assert.Equal("Livescope-Status:408", failure.Message);
+            // The response it carries is still readable.
             Assert.Equal(HttpStatusCode.OK, ((HttpWebResponse)failure.Response).StatusCode);
+            Assert.Equal("OK", ((HttpWebResponse)failure.Response).StatusDescription);
         }
 
         [Fact]

@@ -16,12 +16,25 @@ namespace Selnevel.Common.Control
     {
         #region デリゲート
 
+        /// <summary>映像の一時停止・再開の通知</summary>
         public delegate void ScreenLockDelegate(bool isLock);
+
+        /// <summary>映像の表示サイズの変更の通知</summary>
         public delegate void ScreenResizeDelegate(int width, int height);
+
+        /// <summary>制御権の要求(要求を送れたかを返す)</summary>
         public delegate bool ClaimControlRightDelegate();
+
+        /// <summary>制御権の解放</summary>
         public delegate void YieldControlRightDelegate();
+
+        /// <summary>カメラの制御</summary>
         public delegate void ControlCameraDelegate(ControlCameraParameter cameraParam);
+
+        /// <summary>セッションの映像サイズの変更</summary>
         public delegate void ChangeSessionDelegate(ControlSessionParameter sessionParam);
+
+        /// <summary>最後に受信したカメラ情報の値の取得</summary>
         public delegate object[] GetLastCameraInformationArrayDelegate(string[] names, Type[] types, out CameraInformation.CameraOperator[] operators);
 
         /// <summary>映像の一時停止・再開</summary>
@@ -30,10 +43,19 @@ namespace Selnevel.Common.Control
         /// <summary>映像の表示サイズの変更</summary>
         public event ScreenResizeDelegate ScreenResize;
 
+        /// <summary>制御権の要求</summary>
         public ClaimControlRightDelegate ClaimControlRight;
+
+        /// <summary>制御権の解放</summary>
         public YieldControlRightDelegate YieldControlRight;
+
+        /// <summary>カメラの制御</summary>
         public ControlCameraDelegate CtrlCamera;
+
+        /// <summary>セッションの映像サイズの変更</summary>
         public ChangeSessionDelegate ChangeSession;
+
+        /// <summary>最後に受信したカメラ情報の値の取得</summary>
         public GetLastCameraInformationArrayDelegate GetLastCameraInformationArray;
 
         #endregion
@@ -50,6 +72,9 @@ namespace Selnevel.Common.Control
         /// <summary>カメラ種別</summary>
         public ConnectionData.CameraType CamType { get; set; }
 
+        /// <summary>
+        /// 操作のボタンと表示サイズの選択を作り、操作できない状態にする
+        /// </summary>
         public CameraControl()
         {
             StackPanel panel = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(2) };

@@ -11,6 +11,7 @@ namespace Selnevel.Common.Control
         /// <summary>正の数だけを入力させるか('-' を受け付けない)</summary>
         public bool IsOnlyPlus { get; set; }
 
+        /// <summary>数値にならない文字の入力を捨てる</summary>
         protected override void OnPreviewTextInput(TextCompositionEventArgs e)
         {
             foreach (char c in e.Text)
@@ -30,6 +31,9 @@ namespace Selnevel.Common.Control
     /// </summary>
     public class InputLimitationTextBox : TextBox
     {
+        /// <summary>
+        /// 入力できる長さを 32 文字にして作成する
+        /// </summary>
         public InputLimitationTextBox()
         {
             this.MaxLength = 32;

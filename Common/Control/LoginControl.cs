@@ -26,6 +26,9 @@ namespace Selnevel.Common.Control
         private readonly TextBox proxyUserName = new TextBox();
         private readonly PasswordBox proxyPassword = new PasswordBox();
 
+        /// <summary>
+        /// 入力欄と OK・キャンセルのボタンを作り、閉じた状態にする
+        /// </summary>
         public LoginControl()
         {
             this.Visibility = Visibility.Collapsed;
@@ -74,12 +77,25 @@ namespace Selnevel.Common.Control
             get { return true; }
         }
 
+        /// <summary>ホスト名</summary>
         public string HostName { get { return this.hostName.Text; } }
+
+        /// <summary>ポート番号</summary>
         public string PortNumber { get { return this.portNumber.Text; } }
+
+        /// <summary>SSL を使うか</summary>
         public bool IsUseSSL { get { return this.useSSL.IsChecked == true; } }
+
+        /// <summary>ユーザー名</summary>
         public string UserName { get { return this.userName.Text; } }
+
+        /// <summary>パスワード</summary>
         public string Password { get { return this.password.Password; } }
+
+        /// <summary>プロキシのユーザー名</summary>
         public string ProxyUserName { get { return this.proxyUserName.Text; } }
+
+        /// <summary>プロキシのパスワード</summary>
         public string ProxyPassword { get { return this.proxyPassword.Password; } }
 
         #endregion
@@ -103,7 +119,7 @@ namespace Selnevel.Common.Control
                 ConnectionData current = new ConnectionData();
                 string[] host = current.HostName.Split(':');
                 this.hostName.Text = host[0];
-                this.portNumber.Text = host.Length > 1 ? host[1] : string.Empty;
+                this.portNumber.Text = host.Length > 1 ? host[1] : current.ConnectType == ConnectionData.ConnectionType.SSL ? "443" : "80";
                 this.useSSL.IsChecked = current.ConnectType == ConnectionData.ConnectionType.SSL;
                 this.userName.Text = current.UserName;
                 this.password.Password = string.Empty;

@@ -18,8 +18,13 @@ namespace Selnevel.Common.Control
     {
         #region デリゲート
 
+        /// <summary>可動範囲の更新</summary>
         public delegate void UpdateMovableAreaInfoCompleted(MovableAreaInfo info);
+
+        /// <summary>見える範囲制限の更新</summary>
         public delegate void UpdateVisibleAreaInfoCompleted(VisibleAreaInfo info);
+
+        /// <summary>パノラマ画像の見える範囲と大きさの更新</summary>
         public delegate void UpdatePanoramaInfoCompleted(Rect panoramaRect, Size imageSize);
 
         /// <summary>可動範囲の更新の通知(先頭で movableAreaInfo を更新する)</summary>
@@ -45,6 +50,9 @@ namespace Selnevel.Common.Control
         /// <summary>パノラマ画像の見える範囲(角度)</summary>
         private Rect panoramaRect = Rect.Empty;
 
+        /// <summary>
+        /// 灰色の背景で作成し、更新の通知の先頭で値を保持する
+        /// </summary>
         public PanoramaControl()
         {
             this.Background = Brushes.DimGray;
@@ -62,21 +70,26 @@ namespace Selnevel.Common.Control
         #region カメラ情報・設定
 
         /// <summary>
-        /// カメラ情報から可動範囲とパノラマ画像の範囲を読み、変わっていれば通知する
+        /// カメラ情報(変わった項目)から可動範囲・映像の縦横比とパノラマ画像の範囲を読み、変わっていれば通知する
         /// </summary>
         public virtual void CameraInformationCompleted(CameraInformation cameraInfo)
         {
             CameraInformation.CameraOperator[] operators;
             object[] values = cameraInfo.GetLastCameraInformationArray(
-                new[] { "c.1.pan.limit.min", "c.1.pan.limit.max", "c.1.tilt.limit.min", "c.1.tilt.limit.max", "c.1.zoom.d", "c.1.zoom.limit.max", "c.1.panorama.1.view" },
-                new[] { typeof(int), typeof(int), typeof(int), typeof(int), typeof(int), typeof(int), typeof(Rect) }, out operators);
-            Func<int, int> limit = index => values[index] is int ? (int)values[index] : int.MinValue;
-            MovableAreaInfo info = new MovableAreaInfo { PanMin = limit(0), PanMax = limit(1), TiltMin = limit(2), TiltMax = limit(3), ZoomMin = limit(4), ZoomMax = limit(5) };
+                new[] { "c.1.pan.limit.min", "c.1.pan.limit.max", "c.1.tilt.limit.min", "c.1.tilt.limit.max", "c.1.zoom.limit.min", "c.1.zoom.limit.max", "c.1.panorama.1.view", "v.list" },
+                new[] { typeof(int), typeof(int), typeof(int), typeof(int), typeof(int), typeof(int), typeof(Rect), typeof(string) }, out operators);
+            Func<int, int, int> limit = (index, current) => values[index] is int ? (int)values[index] : current;
             Rect view = values[6] is Rect ? (Rect)values[6] : Rect.Empty;
             this.Dispatcher.Invoke(new Action(() =>
             {
-                if (info.PanMin != this.movableAreaInfo.PanMin || info.PanMax != this.movableAreaInfo.PanMax || info.TiltMin != this.movableAreaInfo.TiltMin
-                    || info.TiltMax != this.movableAreaInfo.TiltMax || info.ZoomMin != this.movableAreaInfo.ZoomMin || info.ZoomMax != this.movableAreaInfo.ZoomMax)
+                MovableAreaInfo last = this.movableAreaInfo;
+                MovableAreaInfo info = new MovableAreaInfo
+                {
+                    PanMin = limit(0, last.PanMin), PanMax = limit(1, last.PanMax), TiltMin = limit(2, last.TiltMin), TiltMax = limit(3, last.TiltMax), ZoomMin = limit(4, last.ZoomMin), ZoomMax = limit(5, last.ZoomMax),
+                    IsHD = values[7] is string ? ((string)values[7]).Contains("jpg:1280x720") : last.IsHD
+                };
+                if (info.PanMin != last.PanMin || info.PanMax != last.PanMax || info.TiltMin != last.TiltMin
+                    || info.TiltMax != last.TiltMax || info.ZoomMin != last.ZoomMin || info.ZoomMax != last.ZoomMax || info.IsHD != last.IsHD)
                 {
                     this.PanoramaInfoUpdated(view, Size.Empty);
                     this.MovableAreaInfoUpdated(info);

@@ -43,9 +43,16 @@ namespace Selnevel.Common.Control
         /// <summary>辺の位置の範囲(左辺は Right まで、右辺は Left まで、上辺は Bottom まで、下辺は Top まで動かせる)</summary>
         public class Region
         {
+            /// <summary>右辺を動かせる左の端</summary>
             public double Left { get; set; }
+
+            /// <summary>下辺を動かせる上の端</summary>
             public double Top { get; set; }
+
+            /// <summary>左辺を動かせる右の端</summary>
             public double Right { get; set; }
+
+            /// <summary>上辺を動かせる下の端</summary>
             public double Bottom { get; set; }
         }
 
@@ -75,18 +82,25 @@ namespace Selnevel.Common.Control
         private Point downPoint;
         private Rect downRect;
 
+        /// <summary>ドラッグの開始</summary>
         public event DragDelegate DragEnterCompleted;
+
+        /// <summary>ドラッグの終了</summary>
         public event DragDelegate DragLeaveCompleted;
+
+        /// <summary>ドラッグで枠が動いた</summary>
         public event DragDelegate DragMoveCompleted;
 
         #endregion
 
         /// <summary>
-        /// 透明な背景で作成し、初期化・読み込み・マウスの処理を登録する
+        /// 透明な背景・左上揃えで作成し、初期化・読み込み・マウスの処理を登録する
         /// </summary>
         public RectControl()
         {
             this.Background = Brushes.Transparent;
+            this.HorizontalAlignment = HorizontalAlignment.Left;
+            this.VerticalAlignment = VerticalAlignment.Top;
             this.MovableRegion = Rect.Empty;
             this.Initialized += this.UserControl_Initialized;
             this.Loaded += this.UserControl_Loaded;
@@ -97,8 +111,13 @@ namespace Selnevel.Common.Control
 
         #region プロパティ
 
+        /// <summary>辺・角のドラッグでリサイズできるか</summary>
         public virtual bool IsResizeable { get; set; }
+
+        /// <summary>中心を保ってリサイズするか</summary>
         public virtual bool IsUniform { get; set; }
+
+        /// <summary>中のドラッグで移動できるか</summary>
         public virtual bool IsMovable { get; set; }
 
         /// <summary>枠線の太さ</summary>
@@ -216,6 +235,9 @@ namespace Selnevel.Common.Control
 
         #region イベント処理
 
+        /// <summary>
+        /// 内容がなければ Grid を置き、内容の Panel に枠線を加える
+        /// </summary>
         protected virtual void UserControl_Initialized(object sender, EventArgs e)
         {
             if (this.Content == null)
@@ -229,6 +251,9 @@ namespace Selnevel.Common.Control
             }
         }
 
+        /// <summary>
+        /// 親を保持する
+        /// </summary>
         protected virtual void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             this.owner = this.Parent as FrameworkElement;
@@ -254,6 +279,9 @@ namespace Selnevel.Common.Control
             return Cursors.Arrow;
         }
 
+        /// <summary>
+        /// マウスのある場所のドラッグを始める
+        /// </summary>
         protected virtual void UserControl_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             if (this.overArea == AreaType.None || this.owner == null)
@@ -366,10 +394,22 @@ namespace Selnevel.Common.Control
         private DownAreaKind DownAreaAt(Point point)
         {
             DownAreaKind edges = DownAreaKind.None;
-            if (point.X <= EDGE) edges |= DownAreaKind.Left;
-            if (point.X >= this.ActualWidth - EDGE) edges |= DownAreaKind.Right;
-            if (point.Y <= EDGE) edges |= DownAreaKind.Top;
-            if (point.Y >= this.ActualHeight - EDGE) edges |= DownAreaKind.Bottom;
+            if (point.X <= EDGE)
+            {
+                edges |= DownAreaKind.Left;
+            }
+            if (point.X >= this.ActualWidth - EDGE)
+            {
+                edges |= DownAreaKind.Right;
+            }
+            if (point.Y <= EDGE)
+            {
+                edges |= DownAreaKind.Top;
+            }
+            if (point.Y >= this.ActualHeight - EDGE)
+            {
+                edges |= DownAreaKind.Bottom;
+            }
             return edges;
         }
 

@@ -31,6 +31,9 @@ namespace Selnevel.Common.Control
         /// <summary>受信した映像を表示するか</summary>
         public bool IsVisualizedImage { get; set; }
 
+        /// <summary>
+        /// 黒い背景に映像を表示する状態で作成する
+        /// </summary>
         public VideoControl()
         {
             this.IsVisualizedImage = true;
@@ -73,6 +76,7 @@ namespace Selnevel.Common.Control
             this.video.Height = height;
         }
 
+        /// <summary>矢印キー・PageUp・PageDown でカメラを動かす</summary>
         public void OnKeyDown(object sender, KeyEventArgs e)
         {
             if (e.OriginalSource is TextBox || e.Key == this.pressedKey || this.ControlCamera == null)
@@ -94,6 +98,7 @@ namespace Selnevel.Common.Control
             }
         }
 
+        /// <summary>押していたキーを離した</summary>
         public void OnKeyUp(object sender, KeyEventArgs e)
         {
             if (e.Key == this.pressedKey)
@@ -102,6 +107,7 @@ namespace Selnevel.Common.Control
             }
         }
 
+        /// <summary>フォーカスを得たら押しているキーを忘れる</summary>
         public void OnGotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
             this.pressedKey = Key.None;

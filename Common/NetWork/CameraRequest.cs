@@ -81,19 +81,18 @@ namespace Selnevel.Common.NetWork
                 }
             }
 
-            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            // 本文を読み終えて接続を返す。応答は例外から状態を読めるよう破棄しない
+            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+            using (Stream stream = response.GetResponseStream())
+            using (MemoryStream data = new MemoryStream())
             {
+                stream.CopyTo(data);
                 string status = response.Headers["Livescope-Status"];
                 if (!string.IsNullOrEmpty(status) && status != "200")
                 {
                     throw new WebException("Livescope-Status:" + status, null, WebExceptionStatus.ProtocolError, response);
                 }
-                using (Stream stream = response.GetResponseStream())
-                using (MemoryStream data = new MemoryStream())
-                {
-                    stream.CopyTo(data);
-                    return data.ToArray();
-                }
+                return data.ToArray();
             }
         }
 

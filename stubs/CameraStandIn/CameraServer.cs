@@ -275,8 +275,7 @@ namespace Selnevel.Stubs.CameraStandIn
                     case "camera/panorama":
                         if (request.HttpMethod == "POST")
                         {
-                            this.RegisterPanorama(request);
-                            this.Answer(response, 200);
+                            this.Answer(response, this.RegisterPanorama(request) ? 200 : 400);
                         }
                         else if (this.panorama == null)
                         {
@@ -327,19 +326,27 @@ namespace Selnevel.Stubs.CameraStandIn
         }
 
         /// <summary>
-        /// Keeps a panorama JPEG and reports its view area (from its APP0 header) and image size.
+        /// Keeps a panorama JPEG and reports its view area (from its 24-byte APP0 header) and image size; an upload no longer
+        /// than that header is not kept.
         /// </summary>
-        private void RegisterPanorama(HttpListenerRequest request)
+        private bool RegisterPanorama(HttpListenerRequest request)
         {
+            byte[] image;
             using (MemoryStream data = new MemoryStream())
             {
                 request.InputStream.CopyTo(data);
-                this.panorama = data.ToArray();
+                image = data.ToArray();
             }
-            Func<int, int> word = index => (this.panorama[index] << 8) | this.panorama[index + 1];
+            if (image.Length <= 24)
+            {
+                return false;
+            }
+            Func<int, int> word = index => (image[index] << 8) | image[index + 1];
+            this.panorama = image;
             this.cameraItems["c.1.panorama.1.view"] = string.Join(",", (short)word(6), (short)word(8), word(10), word(12));
             this.cameraItems["c.1.panorama.1.image"] = word(14) + "x" + word(16);
             this.Changed();
+            return true;
         }
 
         private void Changed()

@@ -193,12 +193,15 @@ namespace Selnevel.Common.NetWork.AdminSet
         /// <summary>
         /// 排他を解放する
         /// </summary>
-        /// <param name="isWait">真なら解放を待ち、完了を通知しない(終了時)</param>
+        /// <param name="isWait">真なら確保した排他だけを解放して待ち、完了を通知しない(終了時)</param>
         public void Close(bool isWait)
         {
             if (isWait)
             {
-                this.Transact("admin/close");
+                if (this.session != null)
+                {
+                    this.Transact("admin/close");
+                }
             }
             else
             {

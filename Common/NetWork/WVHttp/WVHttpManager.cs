@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace Selnevel.Common.NetWork.WVHttp
 {
@@ -114,6 +115,12 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// <summary>映像ストリームの受信の世代</summary>
         private volatile int videoStreamGeneration;
 
+        /// <summary>最後に作られた制御権・カメラ制御の要求の送信(次の要求はこの後に送る)</summary>
+        private Task controlSending = Task.FromResult(0);
+
+        /// <summary>controlSending の排他</summary>
+        private readonly object controlSendingSync = new object();
+
         #endregion
 
         /// <summary>
@@ -171,7 +178,7 @@ namespace Selnevel.Common.NetWork.WVHttp
         #region カメラ情報
 
         /// <summary>
-        /// カメラ情報の取得を開始する(変化があるたびに CameraInformationCompleted で通知する)
+        /// カメラ情報の取得を開始する(前の応答から値の変わった項目を CameraInformationCompleted で通知する。最初は全項目)
         /// </summary>
         /// <param name="items">取得する項目(null なら全項目)</param>
         /// <param name="type">取得方法</param>
@@ -190,20 +197,21 @@ namespace Selnevel.Common.NetWork.WVHttp
                         byte[] body = this.request.Send("camera/info",
                             new[] { "connection", this.connection, "since", version, "wait", interval > 0 ? interval.ToString() : null, "items", items == null ? null : string.Join(",", items) },
                             null, (Math.Max(interval, 30) + 10) * 1000, started => this.cameraInformationRequest = started);
+                        Dictionary<string, string> changed = new Dictionary<string, string>();
                         foreach (KeyValuePair<string, string> value in CameraRequest.ParseValues(body))
                         {
                             if (value.Key == "version")
                             {
                                 version = value.Value;
                             }
-                            else
+                            else if (!values.ContainsKey(value.Key) || values[value.Key] != value.Value)
                             {
-                                values[value.Key] = value.Value;
+                                values[value.Key] = changed[value.Key] = value.Value;
                             }
                         }
-                        CameraInformation cameraInfo = new CameraInformation(new Dictionary<string, string>(values));
-                        this.lastCameraInformation = cameraInfo;
-                        if (generation == this.cameraInformationGeneration)
+                        this.lastCameraInformation = new CameraInformation(new Dictionary<string, string>(values));
+                        CameraInformation cameraInfo = new CameraInformation(changed);
+                        if (changed.Count > 0 && generation == this.cameraInformationGeneration)
                         {
                             this.request.Raise(() => this.CameraInformationCompleted?.Invoke(cameraInfo));
                         }
@@ -251,11 +259,8 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// <returns>要求を送れたか</returns>
         public bool ClaimCameraControlRight()
         {
-            return this.Request(() =>
-            {
-                string response = this.request.SendForValues("camera/claim", "connection", this.connection).Single(value => value.Key == "control").Value;
-                this.request.Raise(() => this.ClaimControlRightCompleted?.Invoke(response));
-            }, exception => this.ControlRightExcept?.Invoke(exception));
+            return this.RequestInOrder(() => this.request.SendForValues("camera/claim", "connection", this.connection).Single(value => value.Key == "control").Value,
+                response => this.ClaimControlRightCompleted?.Invoke(response), exception => this.ControlRightExcept?.Invoke(exception));
         }
 
         /// <summary>
@@ -263,11 +268,8 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// </summary>
         public void YieldCameraControlRight()
         {
-            this.Request(() =>
-            {
-                this.request.SendForValues("camera/yield", "connection", this.connection);
-                this.request.Raise(() => this.YieldControlRightCompleted?.Invoke());
-            }, exception => this.ControlRightExcept?.Invoke(exception));
+            this.RequestInOrder(() => this.request.SendForValues("camera/yield", "connection", this.connection),
+                response => this.YieldControlRightCompleted?.Invoke(), exception => this.ControlRightExcept?.Invoke(exception));
         }
 
         /// <summary>
@@ -290,15 +292,12 @@ namespace Selnevel.Common.NetWork.WVHttp
             string[] parameters = new[] { "connection", this.connection }.Concat(cameraParam.ToParameters()).ToArray();
             if (!isWait)
             {
-                return this.Request(() =>
-                {
-                    this.request.Send("camera/control", parameters, null, 0, null);
-                    this.request.Raise(() => this.ControlCameraCompleted?.Invoke(cameraParam));
-                }, exception => this.ControlCameraExcept?.Invoke(exception));
+                return this.RequestInOrder(() => this.request.Send("camera/control", parameters, null, 0, null),
+                    response => this.ControlCameraCompleted?.Invoke(cameraParam), exception => this.ControlCameraExcept?.Invoke(exception));
             }
             try
             {
-                this.request.Send("camera/control", parameters, null, 0, null);
+                this.SendInOrder(() => this.request.Send("camera/control", parameters, null, 0, null)).GetAwaiter().GetResult();
                 return true;
             }
             catch (WebException)
@@ -448,6 +447,50 @@ namespace Selnevel.Common.NetWork.WVHttp
                 }
             });
             return true;
+        }
+
+        /// <summary>
+        /// 接続済みなら制御権・カメラ制御の要求を作られた順に送り、結果を別スレッドで通知する
+        /// </summary>
+        /// <typeparam name="T">応答の型</typeparam>
+        /// <param name="send">要求を送り、応答を返す処理</param>
+        /// <param name="completed">応答の通知</param>
+        /// <param name="except">失敗の通知</param>
+        /// <returns>要求を送れたか(カメラサーバに未接続なら偽)</returns>
+        private bool RequestInOrder<T>(Func<T> send, Action<T> completed, Action<Exception> except)
+        {
+            if (this.connection == null)
+            {
+                return false;
+            }
+            this.SendInOrder(send).ContinueWith(sent =>
+            {
+                if (sent.IsFaulted)
+                {
+                    this.request.Raise(() => except(sent.Exception.InnerException));
+                }
+                else
+                {
+                    this.request.Raise(() => completed(sent.Result));
+                }
+            });
+            return true;
+        }
+
+        /// <summary>
+        /// 制御権・カメラ制御の要求を、先に作られた要求を送り終えてから送る(通知は待たない)
+        /// </summary>
+        /// <typeparam name="T">応答の型</typeparam>
+        /// <param name="send">要求を送り、応答を返す処理</param>
+        /// <returns>送信(完了すると応答を持つ)</returns>
+        private Task<T> SendInOrder<T>(Func<T> send)
+        {
+            lock (this.controlSendingSync)
+            {
+                Task<T> sending = this.controlSending.ContinueWith(previous => send());
+                this.controlSending = sending;
+                return sending;
+            }
         }
 
         #endregion

@@ -47,6 +47,7 @@ namespace Selnevel.AdminTool.Panorama
             wvHttpMan.OpenCameraServerExcept += this.NetworkExcept;
             wvHttpMan.NetworkExcept += this.NetworkExcept;
             wvHttpMan.CameraInformationCompleted += this.panoramaTake.CameraInformationCompleted;
+            wvHttpMan.CameraInformationCompleted += this.FirstCameraInformationCompleted;
             wvHttpMan.ClaimControlRightCompleted += this.panoramaTake.ClaimControlRightCompleted;
             wvHttpMan.ControlRightExcept += this.panoramaTake.ControlRightExcept;
             wvHttpMan.YieldControlRightCompleted += this.panoramaTake.YieldControlRightCompleted;
@@ -70,6 +71,15 @@ namespace Selnevel.AdminTool.Panorama
         }
 
         /// <summary>
+        /// 最初のカメラ情報の受信: 可動範囲が分かったので撮影できる状態にする
+        /// </summary>
+        private void FirstCameraInformationCompleted(CameraInformation cameraInfo)
+        {
+            ((App)Application.Current).WVHttpMan.CameraInformationCompleted -= this.FirstCameraInformationCompleted;
+            this.SetUIByCameraControlRightState(false);
+        }
+
+        /// <summary>
         /// カメラのパノラマ画像を表示する(null ならまだ登録されていない)
         /// </summary>
         private void GetPanoramaImageCompleted(byte[] panoramaImageData)
@@ -80,7 +90,6 @@ namespace Selnevel.AdminTool.Panorama
                 this.Control_UserControl_PanoramaImage.Control_Image_ImgDisp.Source = panoramaImage.BitmapImage();
                 this.Control_UserControl_PanoramaImage.SetCenterLine(panoramaImage);
             }
-            this.SetUIByCameraControlRightState(false);
         }
 
         /// <summary>
@@ -216,13 +225,17 @@ namespace Selnevel.AdminTool.Panorama
         }
 
         /// <summary>
-        /// 制御権を返したとき: 撮影できる状態に戻す
+        /// 制御権を返したとき: 撮影できる状態に戻す(中止した撮り直しのグリッドも戻す)
         /// </summary>
         private void SetUIByCameraControlRightState(bool haveCtrlRight)
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
                 this.panoramaTake.currentAction = PanoramaTake.PanoramaCurrentAction.none;
+                if (!this.Control_UserControl_PanoramaImage.Control_Canvas_PanoGridLine.IsEnabled)
+                {
+                    this.Control_UserControl_PanoramaImage.SelectedRectChange(false);
+                }
                 this.Control_UserControl_PanoramaImage.IsDispArrangedGridLine = false;
                 this.SetTakingUI(false);
                 this.Control_Button_Register.IsEnabled = false;
@@ -256,6 +269,8 @@ namespace Selnevel.AdminTool.Panorama
             this.panoramaBitmap = bitmap;
 
             PanoramaImageControl imageControl = this.Control_UserControl_PanoramaImage;
+            imageControl.PutType = imageBottom > imageTop ? 2 : 1;
+            imageControl.SetGridLineSize(schedule);
             imageControl.Control_Image_ImgDisp.Width = imageControl.Width;
             imageControl.Control_Image_ImgDisp.Height = imageControl.Height;
             imageControl.Control_Image_ImgDisp.Source = bitmap;
@@ -283,11 +298,12 @@ namespace Selnevel.AdminTool.Panorama
         }
 
         /// <summary>
-        /// 撮影したパノラマをカメラのパノラマ画像の大きさに縮め、JPEG にしてカメラに登録する
+        /// 撮影したパノラマをカメラのパノラマ画像の幅に縦横比を保って縮め、JPEG にしてカメラに登録する
         /// </summary>
         private void Control_Button_Register_Click(object sender, RoutedEventArgs e)
         {
             WVPanoramaImage panoramaImage = this.CreatePanoramaImage();
+            panoramaImage.Image_height = (ushort)(panoramaImage.Image_width * this.panoramaBitmap.PixelHeight / this.panoramaBitmap.PixelWidth);
             int depth = this.panoramaBitmap.Format.BitsPerPixel / 8;
             byte[] source = new byte[this.panoramaBitmap.PixelWidth * this.panoramaBitmap.PixelHeight * depth];
             this.panoramaBitmap.CopyPixels(source, this.panoramaBitmap.PixelWidth * depth, 0);

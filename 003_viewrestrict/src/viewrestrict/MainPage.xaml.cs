@@ -704,6 +704,7 @@ namespace Selnevel.AdminTool.ViewRestrict {
                 HttpWebResponse response = ((WebException)exception).Response as HttpWebResponse;
                 if (response != null) {
                     if (response.StatusCode == HttpStatusCode.NotFound) {
+                        this.Control_CommonControl_Panorama.SetPanoramaImage(null);
                         this.GetPanoramaImageCompleted(null);
                         return;
                     }

@@ -147,7 +147,7 @@ namespace Selnevel.AdminTool.Preset
             (this.Control_CommonControl_PreviewFrame as RectControl).MaxHeight = maxSize.Height;
             (this.Control_CommonControl_PreviewFrame as RectControl).AspectRatio = maxSize.Height / maxSize.Width;
 
-            SetPreviewFrame(null);
+            SetPreviewFrame(this.IsPresetMode() ? null : this.PreviewFrameInfo);
         }
 
         public void SetPreviewFrame(PTZInfo info)

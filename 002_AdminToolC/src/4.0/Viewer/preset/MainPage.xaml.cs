@@ -502,6 +502,7 @@ namespace Selnevel.AdminTool.Preset
                         this.Dispatcher.Invoke(new Action(() =>
                         {
                             Control_CommonControl_CameraCtrl.SetAdminControlFirstStatus(true);
+                            Control_UserControl_PresetSettingMasterCtrl.IsEnabled = true;
                         }));
                         // プリセット設定情報読み込み処理終了
                         isPresetSettingsFirstLoaded = false;

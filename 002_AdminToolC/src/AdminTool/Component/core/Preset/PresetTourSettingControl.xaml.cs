@@ -286,8 +286,8 @@ namespace Selnevel.AdminTool.Preset
                 this.currentPresetInfo = null;
                 this.currentPanoramaPreviewPosition = null;
                 this.ChangeTourListCtrlColor();
-                this.ChangePanoramaPreview();
                 this.SetPreviewStatus();
+                this.ChangePanoramaPreview();
             }
         }
 

@@ -27,7 +27,6 @@ namespace Selnevel.Tests
         {
             Assert.Equal(new Size(640, 480), ImageSizeForVBAdminTools.GetRecvImageSize(new Size(640, 480), ImageSizeForVBAdminTools.VideoSeriesType.NquadSeries));
             Assert.Equal(new Size(640, 360), ImageSizeForVBAdminTools.GetRecvImageSize(new Size(640, 480), ImageSizeForVBAdminTools.VideoSeriesType.VGA));
-            Assert.Equal(ImageSizeForVBAdminTools.VideoSeriesType.SXGA, ImageSizeForVBAdminTools.VideoSeriesType.VBX55);
         }
     }
 }

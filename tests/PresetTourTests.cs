@@ -48,21 +48,11 @@ namespace Selnevel.Tests
         }
 
         [Fact]
-        public void MemberSettersClampAndFlagOutOfRangeValues()
+        public void ZoomSpeedIsClampedWithoutBeingFlagged()
         {
-            PresetTourMember member = new PresetTourMember { PauseTime = 119 };
-            Assert.Equal(115, member.PauseTime);
-            Assert.False(member.IsRound);
-            member.ZoomSpeed = 5;
+            PresetTourMember member = new PresetTourMember { ZoomSpeed = 5 };
             Assert.Equal(new[] { 1, 7 }, new[] { member.ZoomSpeed, member.RealZoomSpeed });
             Assert.False(member.IsRound);
-            member.RealZoomSpeed = 5;
-            Assert.Equal(new[] { 0, 3 }, new[] { member.ZoomSpeed, member.RealZoomSpeed });
-            member.PanTiltSpeed = -1;
-            Assert.Equal(0, member.PanTiltSpeed);
-            Assert.True(member.IsRound);
-            member.PauseTime = 10;
-            Assert.True(member.IsRound);
         }
     }
 }

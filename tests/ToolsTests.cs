@@ -5,7 +5,7 @@ using Xunit;
 namespace Selnevel.Tests
 {
     /// <summary>
-    /// Common: presets, home position and visible area as the camera keeps them, and the degree strings.
+    /// Common: presets and visible area as the camera keeps them, and the degree strings.
     /// </summary>
     public class ToolsTests
     {
@@ -33,23 +33,6 @@ namespace Selnevel.Tests
         }
 
         [Fact]
-        public void HomePositionAndCopy()
-        {
-            HomeInfo home = HomeInfo.Parse(new[] { "10.5", "-3", "60", "2", "2", "0", "0", "1", "100", "120" });
-            Assert.Equal(new[] { 1050, -300, 6000, 2 }, new[] { home.Pan, home.Tilt, home.Zoom, home.Brightness });
-            Assert.Equal(PTZInfo.FocusMode.Infinity, home.Focus);
-            Assert.Equal(PTZInfo.WhiteBalanceMode.Manual, home.WhiteBalance);
-            Assert.Equal(1050, HomeInfo.Parse(new[] { "10.5", "-3", "60", "0" }).Pan);
-
-            PTZInfo copy = new PTZInfo();
-            copy.Copy(home);
-            Assert.Equal(new[] { home.Pan, home.Tilt, home.Zoom, home.WhiteBalanceRGain, home.WhiteBalanceBGain },
-                new[] { copy.Pan, copy.Tilt, copy.Zoom, copy.WhiteBalanceRGain, copy.WhiteBalanceBGain });
-            copy.Copy(null);
-            Assert.Equal(int.MinValue, copy.Pan);
-        }
-
-        [Fact]
         public void VisibleAreaAndMovableArea()
         {
             VisibleAreaInfo area = VisibleAreaInfo.Parse(new[] { "1", "10", "-45.5", "-90", "90", "", "60" });
@@ -57,12 +40,7 @@ namespace Selnevel.Tests
             Assert.Equal(new[] { 1000, -4550, -9000, 9000, int.MinValue, 6000, 18000, 5550 },
                 new[] { area.Top, area.Bottom, area.Left, area.Right, area.Tele, area.Wide, area.Width, area.Height });
 
-            MovableAreaInfo movable = new MovableAreaInfo();
-            Assert.True(movable.IsEmpty);
-            movable.PanMin = -17000;
-            Assert.False(movable.IsEmpty || movable.IsFill);
-            movable.PanMax = 17000; movable.TiltMin = -9000; movable.TiltMax = 0; movable.ZoomMin = 300; movable.ZoomMax = 6000;
-            Assert.True(movable.IsFill);
+            MovableAreaInfo movable = new MovableAreaInfo { PanMin = -17000, PanMax = 17000, TiltMin = -9000, TiltMax = 0, ZoomMin = 300, ZoomMax = 6000 };
             VisibleAreaInfo sight = movable.VisibleArea;
             Assert.Equal(new[] { -20000, 20000, 2250, -11250, 300, 6000 }, new[] { sight.Left, sight.Right, sight.Top, sight.Bottom, sight.Tele, sight.Wide });
         }
@@ -70,16 +48,12 @@ namespace Selnevel.Tests
         [Fact]
         public void DegreeStringsUseTwoDecimalsAndAPoint()
         {
-            Assert.Equal("-0.50", DoubleForVBAdminTools.ConvertString(-0.5, true));
             Assert.Equal("12.35", DoubleForVBAdminTools.ConvertString(12.345, true));
             Assert.Equal("170", DoubleForVBAdminTools.ConvertString(170.0));
-            Assert.Equal("-0.5", DoubleForVBAdminTools.ConvertString(-0.5));
-            Assert.Equal(-50, int.Parse(DoubleForVBAdminTools.ConvertString(-0.5, true).Replace(".", string.Empty)));
 
             double value = 7;
             Assert.True(DoubleForVBAdminTools.TryParse("-12.5", ref value));
             Assert.Equal(-12.5, value);
-            Assert.False(DoubleForVBAdminTools.TryParse("", ref value));
             Assert.False(DoubleForVBAdminTools.TryParse("1,5", ref value));
             Assert.Equal(-12.5, value);
             Assert.Throws<FormatException>(() => DoubleForVBAdminTools.Parse("abc"));

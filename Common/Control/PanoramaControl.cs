@@ -111,7 +111,7 @@ namespace Selnevel.Common.Control
         }
 
         /// <summary>
-        /// カメラのパノラマ画像を背景に表示する(null なら消す)
+        /// カメラのパノラマ画像を背景に表示する(null なら消し、その見える範囲も忘れて可動範囲で枠を描き直す)
         /// </summary>
         public void SetPanoramaImage(byte[] panoramaImageData)
         {
@@ -120,6 +120,8 @@ namespace Selnevel.Common.Control
                 if (panoramaImageData == null)
                 {
                     this.Background = Brushes.DimGray;
+                    this.panoramaRect = Rect.Empty;
+                    this.MovableAreaInfoUpdated(this.movableAreaInfo);
                     return;
                 }
                 BitmapImage image = new BitmapImage();

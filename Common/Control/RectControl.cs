@@ -338,7 +338,7 @@ namespace Selnevel.Common.Control
         }
 
         /// <summary>
-        /// ドラッグしている辺を動かした枠
+        /// ドラッグしている辺を動かした枠(高さ/幅があれば、ドラッグしていない向きの大きさを合わせ、その向きの中心を保つ)
         /// </summary>
         private Rect ResizeEdges(double dx, double dy)
         {
@@ -367,7 +367,27 @@ namespace Selnevel.Common.Control
                 right = Math.Min(right, this.MovableRegion.Right);
                 bottom = Math.Min(bottom, this.MovableRegion.Bottom);
             }
-            return new Rect(left, top, Math.Max(0, right - left), Math.Max(0, bottom - top));
+            double width = Math.Max(0, right - left), height = Math.Max(0, bottom - top);
+            if (this.AspectRatio > 0)
+            {
+                bool isWidthDragged = (this.DownArea & (DownAreaKind.Left | DownAreaKind.Right)) != 0;
+                bool isHeightDragged = (this.DownArea & (DownAreaKind.Top | DownAreaKind.Bottom)) != 0;
+                if (isWidthDragged && isHeightDragged)
+                {
+                    this.KeepAspectRatio(ref width, ref height, true);
+                }
+                else if (isWidthDragged)
+                {
+                    height = width * this.AspectRatio;
+                }
+                else
+                {
+                    width = height / this.AspectRatio;
+                }
+                left = (this.DownArea & DownAreaKind.Left) != 0 ? right - width : isWidthDragged ? left : left + (right - left - width) / 2;
+                top = (this.DownArea & DownAreaKind.Top) != 0 ? bottom - height : isHeightDragged ? top : top + (bottom - top - height) / 2;
+            }
+            return new Rect(left, top, width, height);
         }
 
         /// <summary>

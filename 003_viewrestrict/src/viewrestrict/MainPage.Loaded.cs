@@ -25,6 +25,7 @@ namespace Selnevel.AdminTool.ViewRestrict {
             adminSetMan.SaveCompleted += this.AdminSaveCompleted;
             adminSetMan.GetCompleted += this.Control_UserControl_Apply.AdminGetSetCompleted;
             adminSetMan.SetCompleted += this.Control_UserControl_Apply.AdminGetSetCompleted;
+            WVHttpMan.CameraInformationCompleted += this.CameraInformationCompleted;
             foreach (EdgeControl edge in new[] { this.Control_UserControl_TopEdge, this.Control_UserControl_BottomEdge, this.Control_UserControl_LeftEdge,
                                                  this.Control_UserControl_RightEdge, this.Control_UserControl_TeleEdge, this.Control_UserControl_WideEdge }) {
                 adminSetMan.GetCompleted += edge.AdminGetSetCompleted;
@@ -40,7 +41,6 @@ namespace Selnevel.AdminTool.ViewRestrict {
             WVHttpMan.GetPanoramaImageCompleted += this.Control_CommonControl_Panorama.SetPanoramaImage;
             WVHttpMan.GetPanoramaImageCompleted += this.GetPanoramaImageCompleted;
             WVHttpMan.GetPanoramaImageExcept += this.GetPanoramaImageExcept;
-            WVHttpMan.CameraInformationCompleted += this.CameraInformationCompleted;
             WVHttpMan.CameraInformationCompleted += this.Control_CommonControl_Panorama.CameraInformationCompleted;
             WVHttpMan.CameraInformationCompleted += this.Control_CommonControl_Panorama.CameraInfoCompleted;
             WVHttpMan.VideoImageCompleted += this.Control_CommonControl_Video.VideoImageCompleted;

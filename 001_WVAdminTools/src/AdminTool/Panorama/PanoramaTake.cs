@@ -630,7 +630,10 @@ namespace Selnevel.AdminTool.Panorama
                     System.Threading.Thread.Sleep(1000);
                     getVideoImageTimer.Tag = null;
                 }
-                getVideoImageTimer.Start();
+                if (this.currentAction == PanoramaCurrentAction.taking || this.currentAction == PanoramaCurrentAction.retaking)
+                {
+                    getVideoImageTimer.Start();
+                }
             }
             if (this.currentAction == PanoramaCurrentAction.halt)
             {

@@ -114,13 +114,13 @@ namespace Selnevel.AdminTool.Preset
         #region ページからの呼び出し
 
         /// <summary>
-        /// プリセット、ホームポジション、見える範囲制限を表示する
+        /// プリセット、ホームポジション、見える範囲制限を表示する(見える範囲制限を先に表示し、両方のタブの枠がその後に描かれる)
         /// </summary>
         public void SetPresetList(PresetInfo[] presetInfos, HomeInfo homeInfo, VisibleAreaInfo visibleAreaInfo)
         {
+            this.Control_UserControl_PresetSettingPanorama.SetVisibleAreaInfo(visibleAreaInfo);
             this.Control_UserControl_PresetSetting.SetPresetList(presetInfos, homeInfo, visibleAreaInfo);
             this.Control_UserControl_PresetTourSetting.SetPresetList(presetInfos);
-            this.Control_UserControl_PresetSettingPanorama.SetVisibleAreaInfo(visibleAreaInfo);
         }
 
         /// <summary>

@@ -207,6 +207,7 @@ namespace Selnevel.AdminTool.Preset
 
         private void PreviewFrameDragEnterCompleted()
         {
+            this.SetMouseUpEvent(false);
             if (this.Control_CommonControl_PreviewFrame.IsMoving)
             {
                 AdjustMovableRegionForPreviewFrame();

@@ -43,6 +43,28 @@ namespace Selnevel.Tests
         }
 
         [Fact]
+        public void AdminResultInTheLivescopeStatusHeaderIsReported()
+        {
+            // A camera that answers 200 with the result in its Livescope-Status header, on the stand-in's address.
+            this.server.Stop();
+            HttpListener camera = new HttpListener();
+            camera.Prefixes.Add("http://" + this.Connection().HostName + "/");
+            camera.Start();
+            camera.BeginGetContext(result =>
+            {
+                HttpListenerResponse response = camera.EndGetContext(result).Response;
+                response.AddHeader("Livescope-Status", "409");
+                response.Close();
+            }, null);
+            AdminSetManager admin = new AdminSetManager(this.Connection());
+            BlockingCollection<AdminSetManager.Code> codes = new BlockingCollection<AdminSetManager.Code>();
+            admin.OpenCompleted += codes.Add;
+            admin.Open();
+            Assert.Equal(AdminSetManager.Code.Conflict, Next(codes));
+            camera.Stop();
+        }
+
+        [Fact]
         public void WrongCredentialsAreUnauthorized()
         {
             AdminSetManager admin = new AdminSetManager(this.Connection("wrong"));

@@ -95,29 +95,31 @@ namespace Selnevel.Tests
         }
 
         [Theory]
-        [InlineData(8, 4, new[] { 5, 25, 45, 65 })]
-        [InlineData(4, 8, new[] { 0, 0, 10, 10, 20, 20, 30, 30 })]
-        public void ResizeAveragesWhenShrinkingAndRepeatsWhenEnlarging(int srcWidth, int dstWidth, int[] expected)
+        [InlineData(8, 4, 4, new[] { 5, 25, 45, 65 })]
+        [InlineData(4, 8, 4, new[] { 0, 0, 10, 10, 20, 20, 30, 30 })]
+        // Three bytes a pixel: no fourth byte is written into the next pixel or past the end.
+        [InlineData(8, 4, 3, new[] { 5, 25, 45, 65 })]
+        public void ResizeAveragesWhenShrinkingAndRepeatsWhenEnlarging(int srcWidth, int dstWidth, int depth, int[] expected)
         {
-            byte[] src = new byte[srcWidth * 2 * 4];
+            byte[] src = new byte[srcWidth * 2 * depth];
             for (int y = 0; y < 2; y++)
             {
                 for (int x = 0; x < srcWidth; x++)
                 {
-                    src[(y * srcWidth + x) * 4] = (byte)(x * 10);
+                    src[(y * srcWidth + x) * depth] = (byte)(x * 10);
                 }
             }
             int dstHeight = 2 * dstWidth / srcWidth;
-            byte[] dst = new byte[dstWidth * dstHeight * 4];
+            byte[] dst = new byte[dstWidth * dstHeight * depth];
             CWVSizeConverter converter = new CWVSizeConverter();
-            converter.setSrcData(src, srcWidth, 2, 4);
+            converter.setSrcData(src, srcWidth, 2, depth);
             converter.setDstData(dst, dstWidth, dstHeight);
 
             converter.changeSize();
 
             for (int x = 0; x < dstWidth; x++)
             {
-                Assert.Equal(expected[x], converter.GetDestImage()[((dstHeight - 1) * dstWidth + x) * 4]);
+                Assert.Equal(expected[x], converter.GetDestImage()[((dstHeight - 1) * dstWidth + x) * depth]);
             }
         }
 

@@ -225,7 +225,10 @@ namespace Selnevel.AdminTool.Panorama
             this.dstImage[ipos + 2] = (byte)(weit * weight);
             this.dstImage[ipos + 1] = (byte)(weig * weight);
             this.dstImage[ipos + 0] = (byte)(weib * weight);
-            this.dstImage[ipos + 3] = (byte)(0);
+            if (depth > 3)
+            {
+                this.dstImage[ipos + 3] = (byte)(0);
+            }
         }
 
         private int offset(int x, int y, int depth)

@@ -31,7 +31,7 @@ namespace Selnevel.AdminTool.Panorama
             int ipos_2;
             ipos = 0;
             ipos_1 = 0;
-            ipos_2 = (img_top * 2) * bmpbuff.PixelWidth * byteParPixel;
+            ipos_2 = (img_top * 2 - 1) * bmpbuff.PixelWidth * byteParPixel;
             while (ipos < img_top)
             {
                 if (mode == PanoramaTake.ExpConvMode.TopBlack || mode == PanoramaTake.ExpConvMode.BothBlack)

@@ -94,7 +94,7 @@ namespace Selnevel.Common.Control
         #endregion
 
         /// <summary>
-        /// 透明な背景・左上揃えで作成し、初期化・読み込み・マウスの処理を登録する
+        /// 透明な背景・左上揃えで作成し、初期化・読み込み・マウスの処理を登録する(キャプチャを失ったときもボタンを離したときと同じくドラッグを終える)
         /// </summary>
         public RectControl()
         {
@@ -107,6 +107,7 @@ namespace Selnevel.Common.Control
             this.MouseLeftButtonDown += this.UserControl_MouseLeftButtonDown;
             this.MouseMove += this.UserControl_MouseMove;
             this.MouseLeftButtonUp += this.UserControl_MouseLeftButtonUp;
+            this.LostMouseCapture += this.UserControl_MouseLeftButtonUp;
         }
 
         #region プロパティ
@@ -266,7 +267,8 @@ namespace Selnevel.Common.Control
         {
             if ((type & AreaType.RESIZE_POINT) != 0)
             {
-                return Cursors.SizeNWSE;
+                DownAreaKind corner = this.DownAreaAt(Mouse.GetPosition(this));
+                return ((corner & DownAreaKind.Top) != 0) == ((corner & DownAreaKind.Left) != 0) ? Cursors.SizeNWSE : Cursors.SizeNESW;
             }
             if ((type & AreaType.MOVE_LINE) != 0)
             {
@@ -327,7 +329,7 @@ namespace Selnevel.Common.Control
             this.DragMoveCompleted?.Invoke();
         }
 
-        private void UserControl_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void UserControl_MouseLeftButtonUp(object sender, MouseEventArgs e)
         {
             if (this.IsMoving)
             {
@@ -347,6 +349,7 @@ namespace Selnevel.Common.Control
             if ((this.DownArea & DownAreaKind.Left) != 0)
             {
                 left = Math.Min(left + dx, inner == null ? right - this.MinWidth : inner.Right);
+                left = Math.Max(Math.Min(left, right - this.MinWidth), right - this.MaxWidth);
             }
             if ((this.DownArea & DownAreaKind.Right) != 0)
             {
@@ -355,6 +358,7 @@ namespace Selnevel.Common.Control
             if ((this.DownArea & DownAreaKind.Top) != 0)
             {
                 top = Math.Min(top + dy, inner == null ? bottom - this.MinHeight : inner.Bottom);
+                top = Math.Max(Math.Min(top, bottom - this.MinHeight), bottom - this.MaxHeight);
             }
             if ((this.DownArea & DownAreaKind.Bottom) != 0)
             {

@@ -4,7 +4,7 @@ namespace Selnevel.Common.NetWork
 {
     /// <summary>
     /// 接続先カメラの情報
-    /// 起動時のコマンドライン引数 "ホスト名[:ポート] [ユーザー名 [パスワード]] [/ssl] [/type:カメラ種別]" から読み込む
+    /// 起動時のコマンドライン引数 "ホスト名[:ポート] [ユーザー名 [パスワード]] [/ssl] [/type:カメラ種別]" から読み込む(知らないカメラ種別は VBS のまま)
     /// </summary>
     public class ConnectionData
     {
@@ -98,7 +98,11 @@ namespace Selnevel.Common.NetWork
                 }
                 else if (arg.StartsWith("/type:", StringComparison.OrdinalIgnoreCase))
                 {
-                    this.CamType = (CameraType)Enum.Parse(typeof(CameraType), arg.Substring(6), true);
+                    CameraType type;
+                    if (Enum.TryParse(arg.Substring(6), true, out type) && Enum.IsDefined(typeof(CameraType), type))
+                    {
+                        this.CamType = type;
+                    }
                 }
                 else if (position == 0)
                 {

@@ -228,7 +228,7 @@ namespace Selnevel.SXGATools.ViewRestrict
                 (System.Threading.Thread.CurrentThread != this.Dispatcher.Thread) &&
                 (System.Threading.Thread.CurrentThread.IsBackground))
             {
-                this.Dispatcher.Invoke(new App.ShowMessageAndShutdownDelegate(ShowMessageAndShutdown), msgCode);
+                this.Dispatcher.Invoke(new Action(() => this.ShowMessageAndShutdown(msgCode, errorInfo)));
             }
             else
             {
@@ -272,10 +272,6 @@ namespace Selnevel.SXGATools.ViewRestrict
             string certificateHash = (certificate != null) ? certificate.GetCertHashString() : null;
             if (this.isSSLChecked && certificateHash != null)
             {
-                if (this.acceptedCertificateHash == null)
-                {
-                    this.acceptedCertificateHash = certificateHash;
-                }
                 if (String.Equals(this.acceptedCertificateHash, certificateHash, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;

@@ -355,6 +355,11 @@ namespace Selnevel.SXGATools.ViewRestrict
 
         private void Control_Button_TakeIn_Click( object sender, RoutedEventArgs e )
         {
+            // カメラの値をまだ受け取っていない
+            if ( cameraValue == int.MinValue || cameraZoom == int.MinValue ) {
+                return ;
+            }
+
             int edgeValue ;
             switch ( EdgeType ) {
             case EdgeTypeEnum.Top:

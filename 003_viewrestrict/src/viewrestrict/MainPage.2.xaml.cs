@@ -1031,7 +1031,7 @@ namespace Selnevel.SXGATools.ViewRestrict
                     Dispatcher.Invoke(new CommunicationCompleted(SaveCompleted));
 
                     // Save button Disable.
-                    Control_Button_Save.IsEnabled = false;
+                    Dispatcher.Invoke(new Action(() => Control_Button_Save.IsEnabled = false));
 
                     // Flag changes during save complete.
                     ((App)Application.Current).IsSavedSetting = true;

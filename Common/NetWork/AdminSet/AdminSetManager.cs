@@ -248,7 +248,14 @@ namespace Selnevel.Common.NetWork.AdminSet
             HttpWebResponse response = webException.Response as HttpWebResponse;
             if (response != null)
             {
-                return Enum.IsDefined(typeof(Code), (int)response.StatusCode) ? (Code)(int)response.StatusCode : Code.INVALID_RESPONSE;
+                // 200 の応答では Livescope-Status ヘッダが結果を表す。読んだ応答は閉じて接続を返す
+                int status;
+                if (!int.TryParse(response.Headers["Livescope-Status"], out status))
+                {
+                    status = (int)response.StatusCode;
+                }
+                response.Close();
+                return Enum.IsDefined(typeof(Code), status) ? (Code)status : Code.INVALID_RESPONSE;
             }
             switch (webException.Status)
             {

@@ -835,7 +835,7 @@ namespace Selnevel.AdminTool.Panorama
                 return false;
             }
             rect.Offset(data.Pos.Left, data.Pos.Top);
-            rect.Inflate(data.Pos.Width(), data.Pos.Height());
+            rect.Size = new System.Drawing.Size(data.Pos.Width(), data.Pos.Height());
             return true;
         }
 

@@ -510,6 +510,12 @@ namespace Selnevel.AdminTool.ViewRestrict
         /// <param name="e">イベントデータ</param>
         private void Control_Button_TakeIn_Click(object sender, RoutedEventArgs e)
         {
+            // カメラの値をまだ受け取っていない
+            if (this.cameraValue == int.MinValue || this.cameraZoom == int.MinValue)
+            {
+                return;
+            }
+
             int valueInt = int.MinValue;
 
             switch (this.EdgeType)

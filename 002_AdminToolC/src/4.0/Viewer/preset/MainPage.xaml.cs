@@ -684,6 +684,8 @@ namespace Selnevel.AdminTool.Preset
                     ((App)Application.Current).AdminSetMan = null;
                     ((App)Application.Current).ShowMessageAndShutdown(PresetMessageBox.MessageCode.Warning_Conflict);
                     break;
+                case AdminSetManager.Code.CANCELED:
+                    break;
 
                 default:
                     ((App)Application.Current).ShowMessageAndShutdown(PresetMessageBox.MessageCode.Error_Connection);

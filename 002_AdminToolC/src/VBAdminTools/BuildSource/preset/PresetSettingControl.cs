@@ -700,6 +700,7 @@ namespace Selnevel.AdminTool.Preset
             {
                 this.presetInfos = presetList;
                 this.homeInfo = homePos;
+                this.visibleAreaInfo = visibleArea;
                 this.currentPresetInfo.Copy((this.currentPresetComboboxIndex >= this.presetInfos.Length) ? (PTZInfo)this.homeInfo : this.presetInfos[this.currentPresetComboboxIndex]);
                 this.SetStatusByCurrentPresetInfo(true);
             }

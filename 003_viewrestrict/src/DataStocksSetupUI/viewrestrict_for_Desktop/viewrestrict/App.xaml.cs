@@ -187,7 +187,7 @@ namespace Selnevel.AdminTool.ViewRestrict
             // ウィンドウ設定
             WindowLayout.SetWindowOption();
 
-            // SSL確認ダイアログを表示するか否かのチェック
+            // ファイルから起動されたかを記録する（証明書はユーザーが受け入れたものだけを信頼する）
             if (BrowserInteropHelper.Source != null)
             {
                 this.isSSLChecked = BrowserInteropHelper.Source.IsFile;
@@ -465,9 +465,8 @@ namespace Selnevel.AdminTool.ViewRestrict
         private bool OnRemoteCertificateValidationCallback(Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             string certificateHash = (certificate != null) ? certificate.GetCertHashString() : null;
-            if (sslPolicyErrors == SslPolicyErrors.None || (this.isSSLChecked && string.Equals(this.acceptedCertificateHash ?? certificateHash, certificateHash, StringComparison.OrdinalIgnoreCase)))
+            if (sslPolicyErrors == SslPolicyErrors.None || (this.isSSLChecked && certificateHash != null && string.Equals(this.acceptedCertificateHash, certificateHash, StringComparison.OrdinalIgnoreCase)))
             {
-                this.acceptedCertificateHash = this.acceptedCertificateHash ?? (sslPolicyErrors == SslPolicyErrors.None ? null : certificateHash);
                 return true;
             }
 

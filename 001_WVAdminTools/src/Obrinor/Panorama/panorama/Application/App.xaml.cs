@@ -29,6 +29,10 @@ namespace Selnevel.AdminTool.Panorama
     {
         private bool isShowMessage;
         private bool isSSLChecked;
+        /// <summary>
+        /// ユーザーが受け入れた証明書のハッシュ
+        /// </summary>
+        private string acceptedCertificateHash;
         private ControlCameraParameter CtrlCameraParam;
 
         /// <summary>
@@ -520,13 +524,15 @@ namespace Selnevel.AdminTool.Panorama
 
         private bool OnRemoteCertificateValidationCallback(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            if (sslPolicyErrors == SslPolicyErrors.None || this.isSSLChecked)
+            string certificateHash = (certificate != null) ? certificate.GetCertHashString() : null;
+            if (sslPolicyErrors == SslPolicyErrors.None || (this.isSSLChecked && certificateHash != null && string.Equals(this.acceptedCertificateHash, certificateHash, StringComparison.OrdinalIgnoreCase)))
             {
                 return true;
             }
             else
             {
                 this.isSSLChecked = MessageBoxResult.Yes == PanoramaMessageBox.ShowMessage((Current as App).MsgBoxEx, PanoramaMessageBox.MessageCode.Error_ConnectionDestinationNotSafe);
+                this.acceptedCertificateHash = this.isSSLChecked ? certificateHash : null;
                 return this.isSSLChecked;
             }
         }

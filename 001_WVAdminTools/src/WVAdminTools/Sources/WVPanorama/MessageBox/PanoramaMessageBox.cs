@@ -154,7 +154,7 @@ namespace Selnevel.AdminTool.Panorama
 
             if ((int)msgCode == 1)//(Error_Other = 1)
             {
-                ShowMessageWithErrorInfo(msgBoxEx, (MessageCode)msgCode, "test");
+                ShowMessageWithErrorInfo(msgBoxEx, (MessageCode)msgCode, statusMessage ?? "test");
                 return MessageBoxResult.OK;
             }
             else

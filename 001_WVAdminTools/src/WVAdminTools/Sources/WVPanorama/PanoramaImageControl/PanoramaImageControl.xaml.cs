@@ -213,6 +213,7 @@ namespace Selnevel.AdminTool.Panorama
             }
             double diffHeight = this.Height - height;
 
+            domemodeBlackHeight = 0;
             if (DomeMode)
             {
                 switch (PutType)

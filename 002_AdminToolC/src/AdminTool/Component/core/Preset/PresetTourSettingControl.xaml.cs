@@ -484,7 +484,17 @@ namespace Selnevel.AdminTool.Preset
 
         private void TimerTick(object sender, EventArgs e)
         {
-            double itemHeight = ((ListViewItem)this.Control_ListView_PresetTour.ItemContainerGenerator.ContainerFromIndex(Control_ListView_PresetTour.SelectedIndex)).ActualHeight;
+            ListViewItem selectedItem = (ListViewItem)this.Control_ListView_PresetTour.ItemContainerGenerator.ContainerFromIndex(Control_ListView_PresetTour.SelectedIndex);
+            if (selectedItem == null)
+            {
+                // 選択が外れた場合は次の選択まで止め、行が未生成の場合は次の Tick を待つ
+                if (this.Control_ListView_PresetTour.SelectedIndex < 0)
+                {
+                    this.itemCalcTimer.Stop();
+                }
+                return;
+            }
+            double itemHeight = selectedItem.ActualHeight;
 
             if (itemHeight == 0.0)
             {

@@ -44,6 +44,10 @@ namespace Selnevel.AdminTool.Preset
         /// </summary>
         private bool isSSLChecked = false;
         /// <summary>
+        /// ユーザーが受け入れた証明書のハッシュ
+        /// </summary>
+        private string acceptedCertificateHash = null;
+        /// <summary>
         /// バージョン情報
         /// </summary>
         private bool isShowVersion = false;
@@ -171,7 +175,7 @@ namespace Selnevel.AdminTool.Preset
         {
             WindowLayout.SetWindowOption();
 
-            // ファイルから起動された場合は、証明書の確認を済みとする
+            // ファイルから起動されたかを記録する（証明書はユーザーが受け入れたものだけを信頼する）
             var navigateUri = BrowserInteropHelper.Source;
             if (null != navigateUri)
             {
@@ -414,11 +418,13 @@ namespace Selnevel.AdminTool.Preset
             {
                 return true;
             }
-            if (this.isSSLChecked == false)
+            string certificateHash = (certificate != null) ? certificate.GetCertHashString() : null;
+            if (this.isSSLChecked == false || certificateHash == null || !string.Equals(this.acceptedCertificateHash, certificateHash, StringComparison.OrdinalIgnoreCase))
             {
                 if (PresetMessageBox.ShowMessage(((App)System.Windows.Application.Current).MsgBoxEx, PresetMessageBox.MessageCode.Error_ConnectionDestinationNotSafe) == MessageBoxResult.Yes)
                 {
                     this.isSSLChecked = true;
+                    this.acceptedCertificateHash = certificateHash;
                 }
                 else
                 {

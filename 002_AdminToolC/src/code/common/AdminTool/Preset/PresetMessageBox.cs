@@ -187,7 +187,7 @@ namespace Selnevel.AdminTool.Preset
 
             if (msgCode == 2)
             {
-                ShowMessageWithErrorInfo(msgBoxEx, (PresetMessageBox.MessageCode)msgCode, "test");
+                ShowMessageWithErrorInfo(msgBoxEx, (PresetMessageBox.MessageCode)msgCode, statusMessage ?? "test");
                 return MessageBoxResult.OK;
             }
             else

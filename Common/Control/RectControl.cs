@@ -348,7 +348,7 @@ namespace Selnevel.Common.Control
             Region inner = this.InnerMovableRegion;
             if ((this.DownArea & DownAreaKind.Left) != 0)
             {
-                left = Math.Min(left + dx, inner == null ? right - this.MinWidth : inner.Right);
+                left = Math.Min(left + dx, inner == null ? right : inner.Right);
                 left = Math.Max(Math.Min(left, right - this.MinWidth), right - this.MaxWidth);
             }
             if ((this.DownArea & DownAreaKind.Right) != 0)
@@ -357,7 +357,7 @@ namespace Selnevel.Common.Control
             }
             if ((this.DownArea & DownAreaKind.Top) != 0)
             {
-                top = Math.Min(top + dy, inner == null ? bottom - this.MinHeight : inner.Bottom);
+                top = Math.Min(top + dy, inner == null ? bottom : inner.Bottom);
                 top = Math.Max(Math.Min(top, bottom - this.MinHeight), bottom - this.MaxHeight);
             }
             if ((this.DownArea & DownAreaKind.Bottom) != 0)

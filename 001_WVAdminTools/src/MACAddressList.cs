@@ -1,5 +1,0 @@
-using System.Management;
-
-namespace Selnevel.AdminTool.Panorama
-{
-}

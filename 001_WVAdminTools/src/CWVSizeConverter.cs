@@ -41,7 +41,7 @@ namespace Selnevel.AdminTool.Panorama
 
         public void changeSize()
         {
-            double wscale = (double)(this.dstWidth) / (double)(this.srcWidth);
+            double wscale = this.dstWidth / (double)(this.srcWidth);
             if (wscale < 1)
             {
                 this.rate = 1 / wscale;
@@ -212,9 +212,9 @@ namespace Selnevel.AdminTool.Panorama
             if (ixu < this.srcWidth && iyu < this.srcHeight)
             {
                 ipos = offset(ixu, iyu, depth);
-                weit += sxu * syu * (double)this.srcImage[ipos + 2];
-                weig += sxu * syu * (double)this.srcImage[ipos + 1];
-                weib += sxu * syu * (double)this.srcImage[ipos + 0];
+                weit += sxu * syu * this.srcImage[ipos + 2];
+                weig += sxu * syu * this.srcImage[ipos + 1];
+                weib += sxu * syu * this.srcImage[ipos + 0];
             }
 
 
@@ -227,7 +227,7 @@ namespace Selnevel.AdminTool.Panorama
             this.dstImage[ipos + 0] = (byte)(weib * weight);
             if (depth > 3)
             {
-                this.dstImage[ipos + 3] = (byte)(0);
+                this.dstImage[ipos + 3] = 0;
             }
         }
 
@@ -243,7 +243,7 @@ namespace Selnevel.AdminTool.Panorama
 
         private void conv2(int dstX, int dstY, double mul)
         {
-            int dpos = this.offset((int)((double)dstX / mul), (int)((double)dstY / mul), depth);
+            int dpos = this.offset((int)(dstX / mul), (int)(dstY / mul), depth);
             int spos = this.dstOffset(dstX, dstY, depth);
 
             for (int i = 0; i < depth; i++)

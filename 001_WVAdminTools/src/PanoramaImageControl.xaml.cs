@@ -82,12 +82,10 @@ namespace Selnevel.AdminTool.Panorama
                     case 2:
                         if (DomeMode)
                         {
-                            Thickness thick;
-                            thick = new Thickness(
+                            Control_Label_PanoGridLine.Margin = new Thickness(
                                 Control_Image_ImgDisp.RenderTransform.Value.OffsetX,
                                 Control_Image_ImgDisp.RenderTransform.Value.OffsetY + domemodeBlackHeight,
                                 0, 0);
-                            Control_Label_PanoGridLine.Margin = thick;
                         }
                         break;
                     default:

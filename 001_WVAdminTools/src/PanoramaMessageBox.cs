@@ -152,7 +152,7 @@ namespace Selnevel.AdminTool.Panorama
         public static MessageBoxResult ShowMessage(MessageBoxEx msgBoxEx, int msgCode, String statusMessage)
         {
 
-            if ((int)msgCode == 1)//(Error_Other = 1)
+            if ((MessageCode)msgCode == MessageCode.Error_Other)
             {
                 ShowMessageWithErrorInfo(msgBoxEx, (MessageCode)msgCode, statusMessage ?? "test");
                 return MessageBoxResult.OK;

@@ -19,14 +19,14 @@ namespace Selnevel.AdminTool.Panorama
         public event TakePictureErrorHandler ErrorTakePicture;
         public delegate void PanoramaHasControlRightDelegate(Boolean haveCtrlRight);
         public event PanoramaHasControlRightDelegate SetUIByCameraControlRightState;
-        private const Int32 PANORAMA_IMAGE_WIDTH = (Int32)480;
-        private const Int32 PANORAMA_WAIT_TIME = (Int32)PANORAMA_WAIT_TIME_AF;
-        private const Int32 PANORAMA_WAIT_TIME_AE_AUTO = (Int32)1000 * 4;
-        private const Int32 PANORAMA_WAIT_TIME_AE_MANUAL = (Int32)1000 * 10;
-        private const Int32 PANORAMA_WAIT_TIME_AF = (Int32)1000 * 6;
-        private const Int32 PANORAMA_WAIT_TIME_WB = (Int32)1000 * 3;
-        private const Int32 PANORAMA_HRATE = (Int32)50;
-        private const Int32 PANORAMA_WRATE = (Int32)50;
+        private const Int32 PANORAMA_IMAGE_WIDTH = 480;
+        private const Int32 PANORAMA_WAIT_TIME = PANORAMA_WAIT_TIME_AF;
+        private const Int32 PANORAMA_WAIT_TIME_AE_AUTO = 1000 * 4;
+        private const Int32 PANORAMA_WAIT_TIME_AE_MANUAL = 1000 * 10;
+        private const Int32 PANORAMA_WAIT_TIME_AF = 1000 * 6;
+        private const Int32 PANORAMA_WAIT_TIME_WB = 1000 * 3;
+        private const Int32 PANORAMA_HRATE = 50;
+        private const Int32 PANORAMA_WRATE = 50;
 
         public Boolean HaveCameraCtrlRight { get; set; }
 
@@ -172,9 +172,9 @@ namespace Selnevel.AdminTool.Panorama
         {
             set
             {
-                if (value != (Double)0)
+                if (value != 0)
                 {
-                    this.getVideoImageTimer.Interval = TimeSpan.FromSeconds(((Double)1 / value));
+                    this.getVideoImageTimer.Interval = TimeSpan.FromSeconds(1 / value);
                 }
             }
         }
@@ -330,7 +330,7 @@ namespace Selnevel.AdminTool.Panorama
         {
             if ((responseValue.Length == 0) || (!responseValue.Contains("enabled")))
             {
-                this.currentAction = Panorama.PanoramaTake.PanoramaCurrentAction.halt;
+                this.currentAction = PanoramaCurrentAction.halt;
                 PanoramaMessageBox.ShowMessage(((App)Application.Current).MsgBoxEx, PanoramaMessageBox.MessageCode.Warning_CanNotGetCameraControlRight);
                 ErrorTakePicture();
             }
@@ -425,7 +425,7 @@ namespace Selnevel.AdminTool.Panorama
                     wvHttpManager.ControlCamera(cameraParam);
                     break;
                 case WVPanoramaActivity.centerLock_Manual:
-                    if (this.currentAction == Panorama.PanoramaTake.PanoramaCurrentAction.taking)
+                    if (this.currentAction == PanoramaCurrentAction.taking)
                     {
                         this.ptzControlWaitTime -= PANORAMA_WAIT_TIME_WB;
                     }
@@ -536,7 +536,7 @@ namespace Selnevel.AdminTool.Panorama
         #endregion
 
         /************************************************************************************************
-        * startPanoramaTake
+        * StartPanoramaTake
         * 1. Use ClaimCameraControlRight from WVHTTP to claim camera control right.
         * 2. Parse camera parameter.
         * 3. If OK, change camera param according to settings and start TakeOnePicture.
@@ -610,9 +610,9 @@ namespace Selnevel.AdminTool.Panorama
             {
                 WVHttpManager wvHttpManager = ((App)Application.Current).WVHttpMan;
                 ControlCameraParameter cameraParam = new ControlCameraParameter();
-                cameraParam.Pan = ((WVPanoScheduleData)Schedule.GetScheduleDataFromID(blockID)).Pan.ToString();
-                cameraParam.Tilt = ((WVPanoScheduleData)Schedule.GetScheduleDataFromID(blockID)).Tilt.ToString();
-                cameraParam.Zoom = ((WVPanoScheduleData)Schedule.GetScheduleDataFromID(blockID)).Zoom.ToString();
+                cameraParam.Pan = Schedule.GetScheduleDataFromID(blockID).Pan.ToString();
+                cameraParam.Tilt = Schedule.GetScheduleDataFromID(blockID).Tilt.ToString();
+                cameraParam.Zoom = Schedule.GetScheduleDataFromID(blockID).Zoom.ToString();
 
                 Boolean result = wvHttpManager.ControlCamera(true, cameraParam);
                 if (!result)
@@ -643,7 +643,7 @@ namespace Selnevel.AdminTool.Panorama
         }
 
         /************************************************************************************************
-         * getVideoImageTimer_tick
+         * GetVideoImageTimer_Tick
          * Call wvHttpManager to get the video image.
          ************************************************************************************************/
         private void GetVideoImageTimer_Tick(object sender, EventArgs e)
@@ -742,7 +742,7 @@ namespace Selnevel.AdminTool.Panorama
                         (UInt32)this.Schedule.Twidth,
                         (UInt32)this.Schedule.Theight,
                         this.panoramaBitmapData,
-                        (Int32)OneFrameImage.Format.BitsPerPixel / 8);
+                        OneFrameImage.Format.BitsPerPixel / 8);
                 }
             }
 
@@ -750,31 +750,31 @@ namespace Selnevel.AdminTool.Panorama
             Byte[] buffer =
                 new Byte[OneFrameImage.PixelHeight *
                             OneFrameImage.PixelWidth *
-                            (Int32)(OneFrameImage.Format.BitsPerPixel / 8)];
+                            (OneFrameImage.Format.BitsPerPixel / 8)];
             OneFrameImage.CopyPixels(
                 buffer,
-                OneFrameImage.PixelWidth * (Int32)(OneFrameImage.Format.BitsPerPixel / 8),
+                OneFrameImage.PixelWidth * (OneFrameImage.Format.BitsPerPixel / 8),
                 0);
 
 
-            WVPanoScheduleData data = (WVPanoScheduleData)Schedule.GetScheduleDataFromID(blockID - 1);
+            WVPanoScheduleData data = Schedule.GetScheduleDataFromID(blockID - 1);
             data.WVPIXImage =
                 new WV32PIX(
                         (UInt32)OneFrameImage.PixelWidth,
                         (UInt32)OneFrameImage.PixelHeight,
                         buffer,
-                        (Int32)OneFrameImage.Format.BitsPerPixel / 8);
+                        OneFrameImage.Format.BitsPerPixel / 8);
 
             if (this.currentAction == PanoramaCurrentAction.retaking)
             {
                 Array.Clear(this.panoramaBitmapData, 0, this.panoramaBitmapData.Length);
-                for (Int32 i = 0; ((WVPanoScheduleData)(data = (WVPanoScheduleData)Schedule.GetScheduleDataFromID(i))) != null; i++)
+                for (Int32 i = 0; (data = Schedule.GetScheduleDataFromID(i)) != null; i++)
                 {
                     this.Schedule.OmniImg.MargeOmniImage(
                         data.Pan - data.Centerpan,
                         data.Tilt - data.Centertilt,
-                        (Int32)OneFrameImage.PixelWidth,
-                        (Int32)OneFrameImage.PixelHeight,
+                        OneFrameImage.PixelWidth,
+                        OneFrameImage.PixelHeight,
                         data.Pos,
                         data.Margin,
                         this.panoramaBitmapWVPIX,
@@ -824,12 +824,12 @@ namespace Selnevel.AdminTool.Panorama
         }
         
         /************************************************************************************************
-         * getFrameData
+         * GetFrameData
          ************************************************************************************************/
         public Boolean GetFrameData(Int32 id, ref Rectangle rect)
         {
             WVPanoScheduleData data =
-                (WVPanoScheduleData)Schedule.GetScheduleDataFromID(id);
+                Schedule.GetScheduleDataFromID(id);
             if (data == null)
             {
                 return false;

@@ -48,7 +48,7 @@ namespace Selnevel.AdminTool.Panorama
             int[] add = new int[depth];
             for (int index = 0; index < this.depth; index++)
             {
-                add[index] = (int)(this.pixdata[pointer + index] + data[index] * rate1 / rate2);
+                add[index] = this.pixdata[pointer + index] + data[index] * rate1 / rate2;
                 if (add[index]>255){ return false; }
             }
             for (int index = 0; index < this.depth; index++)
@@ -140,7 +140,7 @@ namespace Selnevel.AdminTool.Panorama
                 p[i] = (byte)Math.Min(Math.Max((int)val, 0), 255);
                 x1++; x0++; x2++; x3++;
             }
-            p[3] = (byte)0;
+            p[3] = 0;
             return true;
         }
 

@@ -49,9 +49,9 @@ namespace Selnevel.AdminTool.Panorama
             double panoheight0 = (double)panoHeight * System.Math.Abs(area.Top) / System.Math.Abs(area.Height());
 
             // 画面サイズとデジタルズーム値から換算される円筒距離
-            gR = (double)uwidth / (2.0 * System.Math.Tan(((double)uzoom * rad_par_deg / 200.0)));
+            gR = uwidth / (2.0 * System.Math.Tan(uzoom * rad_par_deg / 200.0));
 
-            double radrate = (double)((double)uzoom * rad_par_deg) / (uwidth * 100);
+            double radrate = (uzoom * rad_par_deg) / (uwidth * 100);
             rate = (uwidth * 100.0) / (uzoom * rad_par_deg);
 
             // あらかじめ回転する項目を計算しておく
@@ -63,7 +63,7 @@ namespace Selnevel.AdminTool.Panorama
             }
             for (uint i = 0; i < panoHeight; i++)
             {
-                double cha = ((double)i - panoheight0) * radrate;
+                double cha = (i - panoheight0) * radrate;
                 gSinTableFai[i] = System.Math.Sin(cha);
                 gCosTableFai[i] = System.Math.Cos(cha);
             }
@@ -393,8 +393,8 @@ namespace Selnevel.AdminTool.Panorama
 
             int drawCount = 1;
             // ズーム情報が中心から外接円の半分の値になっているので画面の限界値のラジアンを求める。
-            double limzoom = (double)iwidth / (2.0 * Math.Tan(((double)iZoom * rad_par_deg / 200.0)));
-            double rad_zoom = (double)iZoom * rad_par_deg / 100.0;
+            double limzoom = iwidth / (2.0 * Math.Tan(iZoom * rad_par_deg / 200.0));
+            double rad_zoom = iZoom * rad_par_deg / 100.0;
 
             double[] target_omni_hol = new double[2] { iPan / 100.0 * rad_par_deg + Math.Atan(Math.Tan(rad_zoom / 2.0) * (2 * mask_left + mask_width - iwidth) / iwidth), 0 };
             double[] target_omni_val = new double[2] { iTilt / 100.0 * rad_par_deg - Math.Atan(Math.Tan(rad_zoom / 2.0) * (2 * mask_top + mask_height - iheight) / iwidth), 0 };
@@ -442,7 +442,7 @@ namespace Selnevel.AdminTool.Panorama
                 double _cosos_tilt = Math.Cos(-target_omni_val[order]);
                 double _rstilt = limzoom * _sinos_tilt;
 
-                mask_height = (int)(((double)mask_hhangle[order] * (double)(mask_width)) / mask_hwangle);
+                mask_height = (int)((mask_hhangle[order] * mask_width) / mask_hwangle);
 
                 // 背景になるomni画像処理ction
                 for (int i = 0; i < (int)dst.Width; i++)
@@ -495,12 +495,12 @@ namespace Selnevel.AdminTool.Panorama
             int mask_left = (iwidth * mask_wangle_deg + (int)(iZoom / 2)) / (int)(iZoom);
             int mask_top = (iwidth * mask_hangle_deg + (int)(iZoom / 2)) / (int)(iZoom);
             // ズーム情報が中心から外接円の半分の値になっているので画面の限界値のラジアンを求める。
-            double limzoom = (double)iwidth / (2.0 * Math.Tan(((double)iZoom * rad_par_deg / 200.0)));
-            double Wvewangle = (double)mask_wangle_deg * rad_par_deg / 100.0;
-            double[] Heightangle = new double[2] { (double)mask_hangle_deg * rad_par_deg / 100.0, 0 };
+            double limzoom = iwidth / (2.0 * Math.Tan(iZoom * rad_par_deg / 200.0));
+            double Widthangle = mask_wangle_deg * rad_par_deg / 100.0;
+            double[] Heightangle = new double[2] { mask_hangle_deg * rad_par_deg / 100.0, 0 };
 
-            double[] target_omni_hol = new double[2] { (double)(mask_pan_deg * 2 + mask_wangle_deg) * rad_par_deg / (100.0 * 2.0), 0 };
-            double[] target_omni_val = new double[2] { (double)(mask_tilt_deg * 2 + mask_hangle_deg) * rad_par_deg / (100.0 * 2.0), 0 };
+            double[] target_omni_hol = new double[2] { (mask_pan_deg * 2 + mask_wangle_deg) * rad_par_deg / (100.0 * 2.0), 0 };
+            double[] target_omni_val = new double[2] { (mask_tilt_deg * 2 + mask_hangle_deg) * rad_par_deg / (100.0 * 2.0), 0 };
 
             // 領域の中央がTilt制限を超えた時の処理
             if (Math.Abs(target_omni_val[0]) > (Math.PI / 2.0))
@@ -542,7 +542,7 @@ namespace Selnevel.AdminTool.Panorama
                 double _cosos_tilt = Math.Cos(-target_omni_val[order]);
                 double _rstilt = limzoom * _sinos_tilt;
 
-                mask_top = (int)(((double)Heightangle[order] * (double)(mask_left)) / Wvewangle);
+                mask_top = (int)((Heightangle[order] * mask_left) / Widthangle);
 
                 // 背景になるomni画像処理ction
                 for (int i = 0; i < (int)dst.Width; i++)

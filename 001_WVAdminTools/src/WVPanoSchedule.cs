@@ -166,10 +166,10 @@ namespace Selnevel.AdminTool.Panorama
         /// </summary>
         WVPanoSchSub[] CreateSubH(WVOmniImage omni, WvPanoRect area, WVPanoPTZHLimit ptzhlim, out int n, int hrate, bool bflg)
         {
-            double omni_width = (double)TakeImageWidth / (double)ptzhlim.Wide;
+            double omni_width = TakeImageWidth / (double)ptzhlim.Wide;
 
             int _w = ptzhlim.Wide * 9 / 16;
-            int _h = (int)(_w * hrate / 100);
+            int _h = _w * hrate / 100;
             // 最高地点を求めて見てそんでもって一番余りの少ない枠に分割して行く。
 
             int best_up;
@@ -239,7 +239,7 @@ namespace Selnevel.AdminTool.Panorama
             else
             {
                 // 普通処理
-                int gap = (int)((double)len / (double)(n - 1) + 0.5);
+                int gap = (int)(len / (double)(n - 1) + 0.5);
                 for (int i = 0; i < n; i++)
                 {
                     ss[i] = new WVPanoSchSub();
@@ -284,11 +284,11 @@ namespace Selnevel.AdminTool.Panorama
         /// </summary>
         WVPanoSchSub[] CreateSubW(WVOmniImage omni, WvPanoRect area, WVPanoPTZHLimit ptzhlim, out int n, int wrate, bool bflg)
         {
-            double omni_width = (double)TakeImageWidth / (double)ptzhlim.Wide;
+            double omni_width = TakeImageWidth / (double)ptzhlim.Wide;
 
 
             int _w = ptzhlim.Wide;
-            int _w2 = (int)(_w * wrate / 100);
+            int _w2 = _w * wrate / 100;
             // 最高地点を求めて見てそんでもって一番余りの少ない枠に分割して行く。
 
             // 現実的最左地点
@@ -355,7 +355,7 @@ namespace Selnevel.AdminTool.Panorama
             else
             {
                 // 普通処理
-                int gap = (int)((double)len / (double)(n - 1) + 0.5);
+                int gap = (int)(len / (double)(n - 1) + 0.5);
                 for (int i = 0; i < n; i++)
                 {
                     ss[i] = new WVPanoSchSub();
@@ -409,7 +409,7 @@ namespace Selnevel.AdminTool.Panorama
         {
             try
             {
-                double omni_width = (double)TakeImageWidth / (double)limitzoom;
+                double omni_width = TakeImageWidth / (double)limitzoom;
 
                 twidth = (int)(omni_width * Math.Abs(area.Right - area.Left) + 0.5);
                 theight = (int)(omni_width * Math.Abs(area.Top - area.Bottom) + 0.5);

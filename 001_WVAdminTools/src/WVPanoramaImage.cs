@@ -120,7 +120,7 @@ namespace Selnevel.AdminTool.Panorama
             dstImage[dstImageId++] = 0xff;
             dstImage[dstImageId++] = 0xe0;
             dstImage[dstImageId++] = 0;
-            dstImage[dstImageId++] = (byte)(panoramaInfoSize - panoramaInfoHeaderSize);// ペ－ロードサイズ
+            dstImage[dstImageId++] = panoramaInfoSize - panoramaInfoHeaderSize;// ペ－ロードサイズ
 
             // View_left
             dstImage[dstImageId++] = (byte)(((View_left & 0xFF00) >> 8) & 0xff);
@@ -249,12 +249,11 @@ namespace Selnevel.AdminTool.Panorama
 
             // Take_datetime
             int second;
-            second = ((int)(srcImage[idx++]) << 24)
-                   + ((int)(srcImage[idx++]) << 16)
-                   + ((int)(srcImage[idx++]) << 8)
-                   + (int)(srcImage[idx++]);
-            DateTime convDateTime = new DateTime(1970, 1, 1).AddSeconds(second).ToLocalTime();
-            Take_datetime = convDateTime;
+            second = (srcImage[idx++] << 24)
+                   + (srcImage[idx++] << 16)
+                   + (srcImage[idx++] << 8)
+                   + srcImage[idx++];
+            Take_datetime = new DateTime(1970, 1, 1).AddSeconds(second).ToLocalTime();
 
             return true;
         }

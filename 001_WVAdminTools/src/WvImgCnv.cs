@@ -2,19 +2,16 @@ using System;
 using System.Windows.Media.Imaging;
 using System.Windows;
 
-
-using Selnevel.AdminTool.Panorama;
-
 namespace Selnevel.AdminTool.Panorama
 {
     public class WvImgCnv
     {
         public static PanoramaTake.PanoramaTakeError ExpandBitmap(WvPanoRect area_img, WvPanoRect area_imgex, ref WriteableBitmap bmpbuff, PanoramaTake.ExpConvMode mode, ref int img_top, ref int img_bottom)
         {
-            int topmargin = (int)area_imgex.Top - (int)area_img.Top;
-            int bottommargin = (int)area_img.Bottom - (int)area_imgex.Bottom;
+            int topmargin = area_imgex.Top - area_img.Top;
+            int bottommargin = area_img.Bottom - area_imgex.Bottom;
 
-            double rate = (double)(area_img.Right - area_img.Left) / (double)(bmpbuff.PixelWidth);
+            double rate = (area_img.Right - area_img.Left) / (double)(bmpbuff.PixelWidth);
 
  
             img_top = (int)(topmargin / rate + 0.5);

@@ -24,6 +24,9 @@ namespace Selnevel.AdminTool.Panorama
 
         #endregion
 
+        /// <summary>
+        /// コンストラクタ: パノラマ撮影とパノラマ画像コントロールの通知を受ける処理を登録する
+        /// </summary>
         public MainPage()
         {
             this.InitializeComponent();
@@ -141,6 +144,9 @@ namespace Selnevel.AdminTool.Panorama
 
         #region 撮影
 
+        /// <summary>
+        /// 撮影ボタン: パノラマ撮影を始め、撮影のグリッドを表示する
+        /// </summary>
         private void Control_Button_Start_Click(object sender, RoutedEventArgs e)
         {
             this.panoramaTake.currentAction = PanoramaTake.PanoramaCurrentAction.taking;
@@ -154,6 +160,9 @@ namespace Selnevel.AdminTool.Panorama
             this.SetTakingUI(true);
         }
 
+        /// <summary>
+        /// 中止ボタン: 撮影を中止する
+        /// </summary>
         private void Control_Button_Stop_Click(object sender, RoutedEventArgs e)
         {
             this.panoramaTake.currentAction = PanoramaTake.PanoramaCurrentAction.halt;

@@ -503,9 +503,9 @@ namespace Selnevel.AdminTool.Panorama
             if (this.MainWindow != null)
             {
                 WindowInteropHelper WindowHelper = new WindowInteropHelper(this.MainWindow);
-                IntPtr HWND_PARENT = GetAncestor(WindowHelper.Handle, 2); //GA_PARENT
+                IntPtr HWND_ROOT = GetAncestor(WindowHelper.Handle, 2); //GA_ROOT
 
-                App.PostMessage(HWND_PARENT, 0x0010, IntPtr.Zero, IntPtr.Zero); //Post WM_CLOSE Message
+                App.PostMessage(HWND_ROOT, 0x0010, IntPtr.Zero, IntPtr.Zero); //Post WM_CLOSE Message
             }
         }
         #endregion //例外発生時イベント処置

@@ -61,12 +61,17 @@ namespace Selnevel.AdminTool.Preset
         /// <summary>プレビューのカメラ制御</summary>
         public CameraControl.ControlCameraDelegate ControlCamera;
 
-        /// <summary>プリセットのタブ・プリセットツアーのタブに保存していない変更があるか</summary>
+        /// <summary>プリセットのタブに保存していない変更があるか</summary>
         private bool isPresetModified;
+
+        /// <summary>プリセットツアーのタブに保存していない変更があるか</summary>
         private bool isPresetTourModified;
 
         #endregion
 
+        /// <summary>
+        /// コンストラクタ: 子コントロールどうしをつなぐ
+        /// </summary>
         public PresetSettingMasterControl()
         {
             this.InitializeComponent();
@@ -153,6 +158,9 @@ namespace Selnevel.AdminTool.Preset
 
         #region 子コントロールからの呼び出し
 
+        /// <summary>
+        /// タブの変更の有無を受け取り、保存ボタンを更新する
+        /// </summary>
         private void SetEnableSaveButton(bool isPresetSetting, bool isEnabled)
         {
             if (isPresetSetting)
@@ -166,12 +174,18 @@ namespace Selnevel.AdminTool.Preset
             this.UpdateSaveButton();
         }
 
+        /// <summary>
+        /// 選択中のタブの変更の有無で保存ボタンを有効にし、保存済みの状態をアプリケーションに伝える
+        /// </summary>
         private void UpdateSaveButton()
         {
             this.Control_Button_Save.IsEnabled = this.IsPresetSetting ? this.isPresetModified : this.isPresetTourModified;
             ((App)Application.Current).IsSavedSetting = !(this.isPresetModified || this.isPresetTourModified);
         }
 
+        /// <summary>
+        /// プリセットのタブまたはプリセットツアーのタブを選択する
+        /// </summary>
         private void SetSelectedSettingTab(bool isPresetSetting)
         {
             this.Control_TabControl_Setting.SelectedItem = isPresetSetting ? this.Control_TabItem_PresetSetting : this.Control_TabItem_PresetTourSetting;
@@ -216,6 +230,9 @@ namespace Selnevel.AdminTool.Preset
 
         #region イベント処理
 
+        /// <summary>
+        /// タブの切り替え: 選択したタブに切り替えを伝え、保存ボタンを更新する
+        /// </summary>
         private void Control_TabControl_Setting_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (e.Source != this.Control_TabControl_Setting)
@@ -235,6 +252,9 @@ namespace Selnevel.AdminTool.Preset
             this.UpdateSaveButton();
         }
 
+        /// <summary>
+        /// 再読み込みボタン: 設定の再読み込みを依頼する
+        /// </summary>
         private void Control_Button_Reload_Click(object sender, RoutedEventArgs e)
         {
             if (this.ReloadPresetSetting != null)
@@ -243,6 +263,9 @@ namespace Selnevel.AdminTool.Preset
             }
         }
 
+        /// <summary>
+        /// 保存ボタン: 選択中のタブの設定の保存を依頼する
+        /// </summary>
         private void Control_Button_Save_Click(object sender, RoutedEventArgs e)
         {
             if (this.IsPresetSetting)

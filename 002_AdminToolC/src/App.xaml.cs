@@ -369,7 +369,7 @@ namespace Selnevel.AdminTool.Preset
                 if (null != this.MainWindow)
                 {
                     // RadioButton で処理が止まるように、操作不可にする
-                    ((Window)this.MainWindow).IsEnabled = false;
+                    this.MainWindow.IsEnabled = false;
                 }
 
                 // メッセージの表示

@@ -819,9 +819,9 @@ namespace Selnevel.AdminTool.Preset
                                                       info.PresetName,
                                                       info.PresetNameML,
                                                       "0",
-                                                      int.MinValue == info.Pan ? "" : DoubleForVBAdminTools.ConvertString(((double)info.Pan)/100d, true),
-                                                      int.MinValue == info.Tilt ? "" : DoubleForVBAdminTools.ConvertString(((double)info.Tilt) / 100d, true),
-                                                      int.MinValue == info.Zoom ? "" : DoubleForVBAdminTools.ConvertString(((double)info.Zoom) / 100d, true),
+                                                      int.MinValue == info.Pan ? "" : DoubleForVBAdminTools.ConvertString(info.Pan/100d, true),
+                                                      int.MinValue == info.Tilt ? "" : DoubleForVBAdminTools.ConvertString(info.Tilt / 100d, true),
+                                                      int.MinValue == info.Zoom ? "" : DoubleForVBAdminTools.ConvertString(info.Zoom / 100d, true),
                                                       info.Brightness.ToString(),
                                                       ((int)info.Focus).ToString(),
                                                       info.FocusValue.ToString(),
@@ -835,9 +835,9 @@ namespace Selnevel.AdminTool.Preset
                 else
                 {
                     string[] keyValues = new string[]{
-                                                      int.MinValue == info.Pan ? "" : DoubleForVBAdminTools.ConvertString(((double)info.Pan) / 100d, true),
-                                                      int.MinValue == info.Tilt ? "" : DoubleForVBAdminTools.ConvertString(((double)info.Tilt) / 100d, true),
-                                                      int.MinValue == info.Zoom ? "" : DoubleForVBAdminTools.ConvertString(((double)info.Zoom) / 100d, true),
+                                                      int.MinValue == info.Pan ? "" : DoubleForVBAdminTools.ConvertString(info.Pan / 100d, true),
+                                                      int.MinValue == info.Tilt ? "" : DoubleForVBAdminTools.ConvertString(info.Tilt / 100d, true),
+                                                      int.MinValue == info.Zoom ? "" : DoubleForVBAdminTools.ConvertString(info.Zoom / 100d, true),
                                                       info.Brightness.ToString(),
                                                       ((int)info.Focus).ToString(),
                                                       info.FocusValue.ToString(),

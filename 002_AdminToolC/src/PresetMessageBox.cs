@@ -185,14 +185,14 @@ namespace Selnevel.AdminTool.Preset
                 statusMessage = Application.Current.FindResource("Other_Preset_Debug") as string;
             }
 
-            if (msgCode == 2)
+            if (errCode == PresetMessageBox.MessageCode.Error_Other)
             {
-                ShowMessageWithErrorInfo(msgBoxEx, (PresetMessageBox.MessageCode)msgCode, statusMessage ?? "test");
+                ShowMessageWithErrorInfo(msgBoxEx, errCode, statusMessage ?? "test");
                 return MessageBoxResult.OK;
             }
             else
             {
-                return ShowMessage(msgBoxEx, (PresetMessageBox.MessageCode)msgCode, statusMessage);
+                return ShowMessage(msgBoxEx, errCode, statusMessage);
             }
         }
         public PresetMessageBox() { }

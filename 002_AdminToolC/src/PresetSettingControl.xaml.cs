@@ -1196,7 +1196,7 @@ namespace Selnevel.AdminTool.Preset
                     {
                         for (int j = 0; j < this.presetInfos.Length; j++)
                         {
-                            if (j != this.currentPresetComboboxIndex && ((PTZInfo)this.presetInfos[j]).PresetName == this.Control_CommonControl_PresetNameTextBox.Text && !string.IsNullOrEmpty(((PTZInfo)this.presetInfos[j]).PresetName))
+                            if (j != this.currentPresetComboboxIndex && this.presetInfos[j].PresetName == this.Control_CommonControl_PresetNameTextBox.Text && !string.IsNullOrEmpty(this.presetInfos[j].PresetName))
                             {
                                 statusMessage += string.Format((string)Application.Current.FindResource("Other_PresetNameRepetitionErrorStatusMessage"), (string)Application.Current.FindResource("Other_PresetName"), j + 1);
                             }
@@ -1204,7 +1204,7 @@ namespace Selnevel.AdminTool.Preset
 
                         for (int j = 0; j < this.presetInfos.Length; j++)
                         {
-                            if (j != this.currentPresetComboboxIndex && ((PTZInfo)this.presetInfos[j]).PresetNameML == this.Control_TextBox_PresetNameML.Text && !string.IsNullOrEmpty(((PTZInfo)this.presetInfos[j]).PresetNameML))
+                            if (j != this.currentPresetComboboxIndex && this.presetInfos[j].PresetNameML == this.Control_TextBox_PresetNameML.Text && !string.IsNullOrEmpty(this.presetInfos[j].PresetNameML))
                             {
                                 if (statusMessage.Length > 0)
                                 {
@@ -1806,7 +1806,7 @@ namespace Selnevel.AdminTool.Preset
 
                         for (int i = 0; i < this.presetInfos.Length && this.presetInfos[i] != null; i++)
                         {
-                            if (i != this.currentPresetComboboxIndex && name == ((PTZInfo)this.presetInfos[i]).PresetName)
+                            if (i != this.currentPresetComboboxIndex && name == this.presetInfos[i].PresetName)
                             {
                                 name = (int.Parse(name) + 1).ToString();
                                 i = -1;

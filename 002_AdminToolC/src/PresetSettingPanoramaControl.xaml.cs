@@ -79,8 +79,8 @@ namespace Selnevel.AdminTool.Preset
         {
             set
             {
-                (this.Control_CommonControl_PreviewFrame as RectControl).IsMovable = value;
-                (this.Control_CommonControl_PreviewFrame as RectControl).IsResizeable = value;
+                this.Control_CommonControl_PreviewFrame.IsMovable = value;
+                this.Control_CommonControl_PreviewFrame.IsResizeable = value;
             }
         }
 
@@ -138,14 +138,14 @@ namespace Selnevel.AdminTool.Preset
             int bottom = Int32.MinValue == this.visibleAreaInfo.Bottom ? this.movableAreaInfo.VisibleArea.Bottom : Math.Max(this.visibleAreaInfo.Bottom, this.movableAreaInfo.VisibleArea.Bottom);
             int width = Math.Abs(left - right);
             int height = Math.Abs(top - bottom);
-            (this.Control_CommonControl_VisibleAreaFrame as RectControl).RectValue = DegreeToCtrl(new Rect(left, top, width, height));
+            this.Control_CommonControl_VisibleAreaFrame.RectValue = DegreeToCtrl(new Rect(left, top, width, height));
             this.Control_CommonControl_VisibleAreaFrame.Visibility = this.visibleAreaInfo.IsApply ? Visibility.Visible : Visibility.Collapsed;
 
-            (this.Control_CommonControl_PreviewFrame as RectControl).MovableRegion = DegreeToCtrl(new Rect(this.movableAreaInfo.VisibleArea.Left, this.movableAreaInfo.VisibleArea.Top, this.movableAreaInfo.VisibleArea.Width, this.movableAreaInfo.VisibleArea.Height));
+            this.Control_CommonControl_PreviewFrame.MovableRegion = DegreeToCtrl(new Rect(this.movableAreaInfo.VisibleArea.Left, this.movableAreaInfo.VisibleArea.Top, this.movableAreaInfo.VisibleArea.Width, this.movableAreaInfo.VisibleArea.Height));
             Size maxSize = DegreeToCtrl(new Size(this.movableAreaInfo.ZoomMax, (this.movableAreaInfo.ZoomMax * 9 + 15) / 16));
-            (this.Control_CommonControl_PreviewFrame as RectControl).MaxWidth = maxSize.Width;
-            (this.Control_CommonControl_PreviewFrame as RectControl).MaxHeight = maxSize.Height;
-            (this.Control_CommonControl_PreviewFrame as RectControl).AspectRatio = maxSize.Height / maxSize.Width;
+            this.Control_CommonControl_PreviewFrame.MaxWidth = maxSize.Width;
+            this.Control_CommonControl_PreviewFrame.MaxHeight = maxSize.Height;
+            this.Control_CommonControl_PreviewFrame.AspectRatio = maxSize.Height / maxSize.Width;
 
             SetPreviewFrame(this.IsPresetMode() ? null : this.PreviewFrameInfo);
         }

@@ -15,9 +15,7 @@ namespace Selnevel.AdminTool.Preset
             {
                 if (!string.IsNullOrEmpty(informations[0]))
                 {
-                    int autoPresetTour = 0;
-                    autoPresetTour = int.Parse(informations[0]);
-                    info.AutoPresetTour = autoPresetTour;
+                    info.AutoPresetTour = int.Parse(informations[0]);
                 }
 
                 if (!string.IsNullOrEmpty(informations[1]))
@@ -36,25 +34,13 @@ namespace Selnevel.AdminTool.Preset
 
                             if (presetInfo != null && presetInfo.Length == 3)
                             {
-                                int presetNumber = -1;
+                                priorities[i].PresetNumber = int.Parse(presetInfo[0]);
 
-                                byte panTiltSpeed = 0;
-                                byte zoomSpeed = 3;
+                                priorities[i].RealPanTiltSpeed = byte.Parse(presetInfo[1]) >> 4;
 
-                                int pauseTime = 0;
+                                priorities[i].RealZoomSpeed = (byte)(byte.Parse(presetInfo[1]) << 4) >> 4;
 
-                                presetNumber = int.Parse(presetInfo[0]);
-                                priorities[i].PresetNumber = presetNumber;
-
-                                panTiltSpeed = byte.Parse(presetInfo[1]);
-                                priorities[i].RealPanTiltSpeed = panTiltSpeed >> 4;
-
-                                zoomSpeed = byte.Parse(presetInfo[1]);
-                                zoomSpeed = (byte)(zoomSpeed << 4);
-                                priorities[i].RealZoomSpeed = zoomSpeed >> 4;
-
-                                pauseTime = int.Parse(presetInfo[2]);
-                                priorities[i].PauseTime = pauseTime;
+                                priorities[i].PauseTime = int.Parse(presetInfo[2]);
                             }
                         }
                         info.PresetTourSchedule = priorities;

@@ -644,7 +644,7 @@ namespace Selnevel.AdminTool.Preset
 
         private void Control_Slider_PauseTime_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            this.Control_Slider_PauseTime.Value = (double)((int)this.Control_Slider_PauseTime.Value / 5 * 5);
+            this.Control_Slider_PauseTime.Value = (int)this.Control_Slider_PauseTime.Value / 5 * 5;
         }
 
         /// <summary>

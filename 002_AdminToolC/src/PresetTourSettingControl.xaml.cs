@@ -507,19 +507,19 @@ namespace Selnevel.AdminTool.Preset
 
         private void SetPresetTourListButtonsStatus()
         {
-            this.Control_Button_Up.IsEnabled = (this.Control_ListView_PresetTour.SelectedIndex > 0) ? true : false;
+            this.Control_Button_Up.IsEnabled = (this.Control_ListView_PresetTour.SelectedIndex > 0);
             this.Control_Button_Down.IsEnabled = (this.Control_ListView_PresetTour.SelectedIndex > -1 &&
-                this.Control_ListView_PresetTour.SelectedIndex != this.Control_ListView_PresetTour.Items.Count - 1) ? true : false;
-            this.Control_Button_Remove.IsEnabled = (this.Control_ListView_PresetTour.Items.Count > 0 && this.Control_ListView_PresetTour.SelectedIndex > -1) ? true : false;
+                this.Control_ListView_PresetTour.SelectedIndex != this.Control_ListView_PresetTour.Items.Count - 1);
+            this.Control_Button_Remove.IsEnabled = (this.Control_ListView_PresetTour.Items.Count > 0 && this.Control_ListView_PresetTour.SelectedIndex > -1);
             if (!this.movableAreaInfo.IsFill)
             {
                 this.Control_Button_Add.IsEnabled =
-                    (this.Control_ListView_PresetTour.Items.Count < MAXIMUM_PRESET_TOUR_ITEMS_COUNT) ? true : false;
+                    (this.Control_ListView_PresetTour.Items.Count < MAXIMUM_PRESET_TOUR_ITEMS_COUNT);
             }
             else
             {
                 this.Control_Button_Add.IsEnabled = (this.Control_ListView_PresetTour.Items.Count < MAXIMUM_PRESET_TOUR_ITEMS_COUNT
-                    && this.IsIntoMovableArea((this.Control_ComboBox_Preset.SelectedIndex == this.currentPresetSettingIndex) ? this.currentPresetInfo : this.presetInfos[this.Control_ComboBox_Preset.SelectedIndex])) ? true : false;
+                    && this.IsIntoMovableArea((this.Control_ComboBox_Preset.SelectedIndex == this.currentPresetSettingIndex) ? this.currentPresetInfo : this.presetInfos[this.Control_ComboBox_Preset.SelectedIndex]));
             }
             if (this.Control_ListView_PresetTour.SelectedIndex > -1)
             {

@@ -97,7 +97,7 @@ namespace Selnevel.Common.Tools
         private static MessageBoxResult Invoke(Func<MessageBoxResult> show)
         {
             Dispatcher dispatcher = Application.Current != null ? Application.Current.Dispatcher : Dispatcher.CurrentDispatcher;
-            return dispatcher.CheckAccess() ? show() : (MessageBoxResult)dispatcher.Invoke(show);
+            return dispatcher.CheckAccess() ? show() : dispatcher.Invoke(show);
         }
     }
 }

@@ -63,7 +63,9 @@ namespace Selnevel.Common.Control
         /// <summary>表示サイズの選択肢</summary>
         private static readonly Size[] DISPLAY_SIZES = { new Size(320, 240), new Size(640, 480), new Size(960, 720) };
 
+        /// <summary>表示サイズの選択</summary>
         private readonly ComboBox imageSize = new ComboBox { Name = "Control_ComboBox_ImageSize", Margin = new Thickness(2) };
+        /// <summary>セッションの表示</summary>
         private readonly TextBlock session = new TextBlock { Name = "Control_TextBlock_Session", Margin = new Thickness(4), VerticalAlignment = VerticalAlignment.Center };
 
         /// <summary>制御権を要求したか</summary>
@@ -100,6 +102,9 @@ namespace Selnevel.Common.Control
             this.IsEnabled = false;
         }
 
+        /// <summary>
+        /// カメラを動かすボタン(キャプションのリソースと、パン・チルト・ズームの向き)を加える
+        /// </summary>
         private void AddMoveButton(Panel panel, string captionKey, int pan, int tilt, int zoom)
         {
             Button button = new Button { Name = "Control_Button_" + captionKey.Substring(14), Margin = new Thickness(2), MinWidth = 48 };
@@ -151,6 +156,9 @@ namespace Selnevel.Common.Control
             }
         }
 
+        /// <summary>
+        /// 選択した表示サイズを映像に伝える
+        /// </summary>
         private void ResizeScreen()
         {
             Size size = DISPLAY_SIZES[this.imageSize.SelectedIndex];

@@ -18,12 +18,25 @@ namespace Selnevel.Common.Control
         /// <summary>閉じた</summary>
         public event ClosedDelegate Closed;
 
+        /// <summary>ホスト名</summary>
         private readonly TextBox hostName = new TextBox();
+
+        /// <summary>ポート番号</summary>
         private readonly TextBox portNumber = new TextBox();
+
+        /// <summary>SSLを使うか</summary>
         private readonly CheckBox useSSL = new CheckBox();
+
+        /// <summary>ユーザー名</summary>
         private readonly TextBox userName = new TextBox();
+
+        /// <summary>パスワード</summary>
         private readonly PasswordBox password = new PasswordBox();
+
+        /// <summary>プロキシのユーザー名</summary>
         private readonly TextBox proxyUserName = new TextBox();
+
+        /// <summary>プロキシのパスワード</summary>
         private readonly PasswordBox proxyPassword = new PasswordBox();
 
         /// <summary>
@@ -130,6 +143,9 @@ namespace Selnevel.Common.Control
             this.password.Focus();
         }
 
+        /// <summary>
+        /// 閉じて、OK で閉じたかを知らせる
+        /// </summary>
         private void Close(bool isOK)
         {
             this.Visibility = Visibility.Collapsed;

@@ -78,8 +78,10 @@ namespace Selnevel.Common.Control
         /// <summary>親</summary>
         protected FrameworkElement owner;
 
-        /// <summary>ドラッグ開始時のマウスの位置と枠</summary>
+        /// <summary>ドラッグ開始時のマウスの位置</summary>
         private Point downPoint;
+
+        /// <summary>ドラッグ開始時の枠</summary>
         private Rect downRect;
 
         /// <summary>ドラッグの開始</summary>
@@ -299,6 +301,9 @@ namespace Selnevel.Common.Control
             this.DragEnterCompleted?.Invoke();
         }
 
+        /// <summary>
+        /// マウスの移動: ドラッグ中なら枠を動かすか大きさを変え、そうでなければカーソルを変える
+        /// </summary>
         private void UserControl_MouseMove(object sender, MouseEventArgs e)
         {
             if (!this.IsMoving)
@@ -329,6 +334,9 @@ namespace Selnevel.Common.Control
             this.DragMoveCompleted?.Invoke();
         }
 
+        /// <summary>
+        /// ボタンを離したとき、またはマウスのキャプチャを失ったとき: ドラッグを終える
+        /// </summary>
         private void UserControl_MouseLeftButtonUp(object sender, MouseEventArgs e)
         {
             if (this.IsMoving)

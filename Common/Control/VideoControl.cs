@@ -14,6 +14,7 @@ namespace Selnevel.Common.Control
     /// </summary>
     public class VideoControl : UserControl
     {
+        /// <summary>映像</summary>
         private readonly Image video = new Image { Name = "Control_Image_Video", Stretch = Stretch.Uniform, Width = 640, Height = 480 };
 
         /// <summary>映像を一時停止しているか</summary>

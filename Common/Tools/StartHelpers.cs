@@ -33,6 +33,7 @@ namespace Selnevel.Common.Tools
     /// </summary>
     public static class LoadCRuntimeDLL
     {
+        /// <summary>DLL を読み込む</summary>
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
         private static extern IntPtr LoadLibrary(string fileName);
 

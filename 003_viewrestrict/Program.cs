@@ -9,6 +9,9 @@ namespace Selnevel.AdminTool.ViewRestrict
     /// </summary>
     public static class Program
     {
+        /// <summary>
+        /// メインウィンドウを作ってアプリケーションを実行する
+        /// </summary>
         [STAThread]
         public static void Main()
         {
